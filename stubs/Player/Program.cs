@@ -1,0 +1,83 @@
+// Stand-in for the Unity player: starts the game as Unity would (every
+// [RuntimeInitializeOnLoadMethod], then the frame loop at 1/60 s scaled by Time.timeScale) and
+// feeds it input from a script file or standard input, one command a line.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UIElements;
+
+namespace UnityPlayer
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
+            var player = new Player(Console.Out);
+            player.Boot();
+            string line;
+            while (!player.Ended && (line = input.ReadLine()) != null) player.Run(line);
+            return 0;
+        }
+    }
+
+    /// <summary>Runs script commands against the game: frames, seconds, key, keydown, keyup,
+    /// mouse, click, scroll, tap, type, press, set, ui, objects, quit.</summary>
+    public sealed class Player
+    {
+        readonly TextWriter output;
+        float mouseX = Screen.width / 2f, mouseY = Screen.height / 2f;
+        public bool Ended { get; private set; }
+
+        public Player(TextWriter output) { this.output = output; }
+
+        public void Boot() => Engine.Start(typeof(RALMELIO.GameRoot).Assembly);
+
+        public void Frames(int n)
+        {
+            for (int i = 0; i < n && !Ended; i++) { Engine.Frame(); if (Engine.QuitRequested) Ended = true; }
+        }
+
+        static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        public void Run(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return;
+            int sp = line.IndexOf(' ');
+            string cmd = sp < 0 ? line : line.Substring(0, sp), rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+            var a = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            switch (cmd)
+            {
+                case "frames": Frames(int.Parse(a[0])); break;
+                case "seconds": Frames(Mathf.RoundToInt(F(a[0]) / Engine.FrameStep)); break;
+                case "key": InputFeed.KeyDown(a[0]); Frames(1); InputFeed.KeyUp(a[0]); Frames(1); break;
+                case "keydown": InputFeed.KeyDown(a[0]); break;
+                case "keyup": InputFeed.KeyUp(a[0]); break;
+                case "mouse": mouseX = F(a[0]); mouseY = F(a[1]); InputFeed.MouseMove(mouseX, mouseY); break;
+                case "click": InputFeed.MouseButton(a[0], true); Frames(1); InputFeed.MouseButton(a[0], false); Frames(1); break;
+                case "scroll": InputFeed.Scroll(F(a[0])); Frames(1); break;
+                case "tap": InputFeed.TouchDown(0, F(a[0]), F(a[1])); Frames(1); InputFeed.TouchUp(0); Frames(1); break;
+                case "type": InputFeed.Type(rest); Frames(1); break;
+                case "press": if (!UIStandIn.Press(rest)) output.WriteLine("press: no visible button " + rest); Frames(1); break;
+                case "set":
+                    if (!UIStandIn.Set(a[0], string.Join(" ", a.Skip(1)))) output.WriteLine("set: no control " + a[0]);
+                    Frames(1); break;
+                case "ui": output.Write(UIStandIn.Dump()); break;
+                case "objects": Objects(rest); break;
+                case "quit": Ended = true; break;
+                default: output.WriteLine("unknown command: " + cmd); break;
+            }
+        }
+
+        void Objects(string filter)
+        {
+            foreach (var t in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None))
+                if (filter.Length == 0 || t.gameObject.name.Contains(filter, StringComparison.OrdinalIgnoreCase))
+                    output.WriteLine(t.gameObject.name + " " + t.position);
+        }
+    }
+}

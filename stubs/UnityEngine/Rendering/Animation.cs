@@ -1,0 +1,29 @@
+// Stand-in for the Unity engine API: animation holders. An Animator keeps its controller and the
+// parameters that controller declares; nothing is played.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public class AnimatorControllerParameter
+    {
+        public string name;
+        public AnimatorControllerParameterType type;
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        public List<AnimatorControllerParameter> parameters = new List<AnimatorControllerParameter>();
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public AnimatorControllerParameter[] parameters =>
+            runtimeAnimatorController == null ? new AnimatorControllerParameter[0] : runtimeAnimatorController.parameters.ToArray();
+        public void SetFloat(string name, float value) => floats[name] = value;
+        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityPlayer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RALMELIO.Tests
+{
+    /// <summary>A fresh game in a fresh save folder, started as the player program starts it.</summary>
+    public sealed class Game : IDisposable
+    {
+        public readonly StringWriter Out = new StringWriter();
+        public readonly Player Player;
+        public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "ralmelio-tests-" + Guid.NewGuid().ToString("N"));
+
+        public Game(int frames = 120)
+        {
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveDir);
+            Engine.Reset();
+            Player = new Player(Out);
+            Player.Boot();
+            Player.Frames(frames);
+        }
+
+        /// <summary>Runs script lines and returns what they printed.</summary>
+        public string Run(params string[] lines)
+        {
+            Out.GetStringBuilder().Clear();
+            foreach (var l in lines) Player.Run(l);
+            return Out.ToString();
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            try { Directory.Delete(SaveDir, true); } catch (IOException) { }
+        }
+    }
+}
