@@ -24,7 +24,6 @@ namespace UnityEngine
         public void SetColor(string name, Color c) => props[name] = c;
         public Color GetColor(string name) => props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public void SetFloat(string name, float f) => props[name] = f;
-        public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void EnableKeyword(string keyword) => props["#" + keyword] = true;
         public void SetOverrideTag(string tag, string value) => props["tag:" + tag] = value;
     }
