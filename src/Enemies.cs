@@ -161,7 +161,7 @@ namespace RALMELIO
             }
             // Body damage is scaled by the damage-type versus armor table.
             hp -= amount * DamageTable.Get(type, def.armor);
-            if (def.armor == ArmorType.Organica) { if (Random.value < 0.35f) FX.Blood(Position, 6); }
+            if (def.armor == ArmorType.Carne) { if (Random.value < 0.35f) FX.Blood(Position, 6); }
             else if (Random.value < 0.4f) FX.Sparks(Position, 5);
             if (hurtCd <= 0f && !string.IsNullOrEmpty(def.hurtSound))
             {
@@ -422,7 +422,7 @@ namespace RALMELIO
             // balanço procedural de pernas e braços
             walkPhase += Time.deltaTime * (1.5f + v * 2.2f);
             float s = (Mathf.Sin(walkPhase)) * Mathf.Clamp01(v / 1.5f) * 30f;
-            bool hunch = def.kind == EnemyKind.ZumbiAtleta || def.kind == EnemyKind.ZumbiMutante;
+            bool hunch = def.kind == EnemyKind.Zumbi || def.kind == EnemyKind.ZumbiMutante;
             rig.limbs[0].localRotation = Quaternion.Euler(s, 0, 0);            // perna L
             rig.limbs[1].localRotation = Quaternion.Euler(-s, 0, 0);           // perna R
             if (rig.limbs.Length > 3)
@@ -463,7 +463,7 @@ namespace RALMELIO
             if (rig.shieldBubble != null) rig.shieldBubble.enabled = false;
 
             // morte: organismos sangram e caem, robôs soltam faíscas e tombam
-            if (def.armor == ArmorType.Organica)
+            if (def.armor == ArmorType.Carne)
             {
                 FX.Blood(Position, 30);
                 AudioManager.Play("splat", transform.position, 0.7f, 0.08f, 0.04f);

@@ -41,9 +41,9 @@ namespace RALMELIO
                     Shapes.Bounds(v, out bb);
                     v.transform.position += body.position - bb.center;
                 }
-                // Both zombie kinds animate as Zombie and every other prefab kind as Alien.
+                // Both zombie kinds animate as Zumbi and every other prefab kind as Generico.
                 var role = d.kind == EnemyKind.Zumbi || d.kind == EnemyKind.ZumbiMutante
-                    ? VisualAnimator.Role.Zombie : VisualAnimator.Role.Alien;
+                    ? VisualAnimator.Role.Zumbi : VisualAnimator.Role.Generico;
                 rig.anim = VisualAnimator.Attach(v, role, d.controller, d.speed * 1.6f);
                 // Takes the first transform whose name contains "muzzle" in any letter case, the
                 // visual's own root included.

@@ -215,7 +215,7 @@ namespace RALMELIO
                 // Without an authored map, the saved current level is built as the menu backdrop.
                 // Its index is clamped, so a saved 0 uses the first level.
                 var lvl = content.levels[Mathf.Clamp(SaveSystem.Data.currentLevel - 1, 0, content.levels.Count - 1)];
-                LevelBuilder.Build(lvl, root, bakeNavMesh: true, content: content);
+                LevelBuilder.Build(lvl, root, menuMode: true, contentSet: content);
                 // visual da fase salva como fundo do menu
                 Atmosphere.I.Configure(lvl.environment, lvl.fogDensity, lvl.rain, RTSCamera.I.transform);
             }

@@ -341,8 +341,8 @@ namespace RALMELIO
             if (tConfirm != null) tConfirm.SetEnabled(pc != null && pc.GhostReady);
             UIT.Show(tExit, touch && inTower);
             // Cancel shows on any input type whenever scientists or a tower are selected or the
-            // controller is in any mode other than Navegar.
-            UIT.Show(tCancel, pc != null && (pc.selected.Count > 0 || pc.selectedTower != null || pc.mode != PlayerController.Mode.Navegar));
+            // controller is in any mode other than Normal.
+            UIT.Show(tCancel, pc != null && (pc.selected.Count > 0 || pc.selectedTower != null || pc.mode != PlayerController.Mode.Normal));
         }
 
         // ---------------- Timeline ----------------

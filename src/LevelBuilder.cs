@@ -17,20 +17,20 @@ namespace RALMELIO
     {
         /// <summary>
         /// Parented with worldPositionStays false, so localPos, scale and euler are relative to
-        /// parent, and euler is applied only when given. The material is assigned as
+        /// parent, and rot (Euler angles) is applied only when given. The material is assigned as
         /// sharedMaterial, so editing it changes every part that uses it. Unless collider is true,
         /// the built-in collider is destroyed at once, so the part blocks nothing in the same
         /// frame.
         /// </summary>
         public static GameObject Part(PrimitiveType type, Transform parent, Vector3 localPos, Vector3 scale, Material mat, bool collider = false,
-            Vector3? euler = null, string name = null)
+            Vector3? rot = null, string name = null)
         {
             var go = GameObject.CreatePrimitive(type);
             if (name != null) go.name = name;
             go.transform.SetParent(parent, false);
             go.transform.localPosition = localPos;
             go.transform.localScale = scale;
-            if (euler.HasValue) go.transform.localEulerAngles = euler.Value;
+            if (rot.HasValue) go.transform.localEulerAngles = rot.Value;
             go.GetComponent<MeshRenderer>().sharedMaterial = mat;
             if (!collider) Object.DestroyImmediate(go.GetComponent<Collider>());
             return go;
@@ -40,7 +40,7 @@ namespace RALMELIO
         /// Parented without keeping world position, so localPos is measured from parent; a null
         /// parent leaves the object at scene root with localPos as its world position.
         /// </summary>
-        public static GameObject Empty(string name, Transform parent, Vector3 localPos)
+        public static GameObject Empty(string name, Transform parent, Vector3 localPos = default)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);

@@ -82,8 +82,8 @@ namespace RALMELIO
             difficulty = diff;
 
             // A layout read from an authored scene takes priority. Otherwise the level is
-            // generated under world without baking a navmesh.
-            layout = sceneLayout ?? LevelBuilder.Build(d, world, bakeNavMesh: false, content: c);
+            // generated under world, which bakes its navmesh.
+            layout = sceneLayout ?? LevelBuilder.Build(d, world, menuMode: false, contentSet: c);
 
             var data = SaveSystem.Data;
             // Adds the bonus from prisoners saved on the previous win.
@@ -277,7 +277,7 @@ namespace RALMELIO
         }
 
         // ---------------- Economia ----------------
-        public bool Spend(int amount, bool showError)
+        public bool Spend(int amount, bool showError = false)
         {
             // All or nothing: when the balance is too low, Resources stays unchanged.
             if (Resources >= amount) { Resources -= amount; return true; }

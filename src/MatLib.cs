@@ -137,7 +137,7 @@ namespace RALMELIO
         /// The tiling is part of the key, so the same colour at a different tiling gets its own
         /// material over the shared noise texture.
         /// </summary>
-        public static Material Ground(Color c, float tiling)
+        public static Material Ground(Color c, float tiling = 1f)
         {
             string k = $"gr{c}{tiling}";
             if (cache.TryGetValue(k, out var m)) return m;

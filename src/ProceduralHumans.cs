@@ -12,7 +12,7 @@ namespace RALMELIO
     public static class HumanModel
     {
         // Pernas/torso/braços/cabeça procedurais — retornados para a animação.
-        public static Transform[] Build(Transform root, Color torso, Color legs, bool labCoat)
+        public static Transform[] Build(Transform root, Color torso, Color legs, bool labCoat = false)
         {
             var skin = MatLib.Lit(new Color(0.72f, 0.56f, 0.45f), 0.3f);
             var shirt = MatLib.Lit(torso, labCoat ? 0.35f : 0.15f);

@@ -100,23 +100,23 @@ namespace RALMELIO
             var pc = PlayerController.I;
 
             var actives = new List<Touch>(2);
-            foreach (var t in activeTouches)
+            foreach (var touch in activeTouches)
             {
                 // Checked only when a finger begins, so a finger that later slides over UI still
                 // counts.
-                if (t.phase == UnityEngine.InputSystem.TouchPhase.Began && HUD.PointerOverUI(t.screenPosition))
-                    uiFingers.Add(t.finger.index);
-                if (t.phase == UnityEngine.InputSystem.TouchPhase.Ended || t.phase == UnityEngine.InputSystem.TouchPhase.Canceled)
+                if (touch.phase == UnityEngine.InputSystem.TouchPhase.Began && HUD.PointerOverUI(touch.screenPosition))
+                    uiFingers.Add(touch.finger.index);
+                if (touch.phase == UnityEngine.InputSystem.TouchPhase.Ended || touch.phase == UnityEngine.InputSystem.TouchPhase.Canceled)
                 {
                     // An ending finger is never made active. Its release runs EndSingle only if it
                     // was not a UI finger, is the tracked finger, and no other finger was
                     // collected before it this frame.
-                    if (!uiFingers.Remove(t.finger.index) && t.finger.index == fingerId && actives.Count == 0)
-                        EndSingle(t, s, pc);
+                    if (!uiFingers.Remove(touch.finger.index) && touch.finger.index == fingerId && actives.Count == 0)
+                        EndSingle(touch, s, pc);
                     continue;
                 }
-                if (uiFingers.Contains(t.finger.index) || actives.Count >= 2) continue;
-                actives.Add(t);
+                if (uiFingers.Contains(touch.finger.index) || actives.Count >= 2) continue;
+                actives.Add(touch);
             }
 
             // The bookkeeping above runs even outside play; the gestures below need a running

@@ -42,6 +42,16 @@ namespace RALMELIO
 
         static readonly Plane ground = new Plane(Vector3.up, Vector3.zero);
 
+        /// <summary>Where the ray through the screen point meets the ground plane y = 0.</summary>
+        public static bool ScreenToGround(Camera cam, Vector2 screen, out Vector3 world)
+        {
+            world = Vector3.zero;
+            if (cam == null) return false;
+            var ray = cam.ScreenPointToRay(screen);
+            if (!ground.Raycast(ray, out float d)) return false;
+            world = ray.GetPoint(d); return true;
+        }
+
         /// <summary>
         /// Returns the first animator under root only when its controller has a float parameter
         /// with exactly that name. Otherwise it returns null, including when no controller is

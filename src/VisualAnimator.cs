@@ -40,7 +40,7 @@ namespace RALMELIO
         // Clipes do Legacy
         string idle, walk, run, attack, die, cower, current;
 
-        public static VisualAnimator Attach(GameObject visual, Role role, RuntimeAnimatorController controller,
+        public static VisualAnimator Attach(GameObject visual, Role role, RuntimeAnimatorController controller = null,
             float runAboveSpeed = 3f)
         {
             if (visual == null) return null;

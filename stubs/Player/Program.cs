@@ -25,7 +25,7 @@ namespace UnityPlayer
     }
 
     /// <summary>Runs script commands against the game: frames, seconds, key, keydown, keyup,
-    /// mouse, click, scroll, tap, type, press, set, ui, objects, quit.</summary>
+    /// mouse, click, scroll, tap, type, press TEXT, set FIELD = VALUE, ui, objects, quit.</summary>
     public sealed class Player
     {
         readonly TextWriter output;
@@ -64,7 +64,8 @@ namespace UnityPlayer
                 case "type": InputFeed.Type(rest); Frames(1); break;
                 case "press": if (!UIStandIn.Press(rest)) output.WriteLine("press: no visible button " + rest); Frames(1); break;
                 case "set":
-                    if (!UIStandIn.Set(a[0], string.Join(" ", a.Skip(1)))) output.WriteLine("set: no control " + a[0]);
+                    int eq = rest.IndexOf(" = ");
+                    if (eq < 0 || !UIStandIn.Set(rest.Substring(0, eq).Trim(), rest.Substring(eq + 3).Trim())) output.WriteLine("set: no control " + rest);
                     Frames(1); break;
                 case "ui": output.Write(UIStandIn.Dump()); break;
                 case "objects": Objects(rest); break;

@@ -13,6 +13,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         bool active = true;
         public int layer { get; set; }
+        public bool isStatic { get; set; }
         public string tag { get; set; } = "Untagged";
         public Transform transform { get; }
         public GameObject gameObject => this;
@@ -54,6 +55,8 @@ namespace UnityEngine
 
         public Component AddComponent(Type t)
         {
+            foreach (RequireComponent r in t.GetCustomAttributes(typeof(RequireComponent), true))
+                if (GetComponent(r.type) == null) AddComponent(r.type);
             var c = (Component)Activator.CreateInstance(t, true);
             c.name = name;
             Attach(c);
