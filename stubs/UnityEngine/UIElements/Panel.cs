@@ -170,8 +170,8 @@ namespace UnityEngine.UIElements
                 {
                     string line = e switch
                     {
-                        Button b => "  button" + (b.enabledInHierarchy ? "" : " (off)") + ": " + Plain(b.text),
-                        TextElement t when Plain(t.text).Length > 0 => "  " + Plain(t.text),
+                        Button b => "  button" + Named(b) + (b.enabledInHierarchy ? "" : " (off)") + ": " + Plain(b.text),
+                        TextElement t when Plain(t.text).Length > 0 => "  label" + Named(t) + ": " + Plain(t.text),
                         Toggle t => $"  toggle {Key(t)} = {t.value}",
                         Slider s => $"  slider {Key(s)} = {s.value.ToString("0.##", CultureInfo.InvariantCulture)}",
                         DropdownField f => $"  dropdown {Key(f)} = {f.value} [{string.Join(" | ", f.choices)}]",
@@ -182,6 +182,8 @@ namespace UnityEngine.UIElements
             }
             return sb.ToString();
         }
+
+        static string Named(VisualElement e) => e.name.Length > 0 ? " " + e.name : "";
 
         /// <summary>Clicks the topmost shown, enabled button whose text is this, or else holds it.</summary>
         public static bool Press(string text)
