@@ -113,6 +113,22 @@ namespace UnityEngine.UIElements
             foreach (var c in ((string)x.Attribute("class") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries)) e.AddToClassList(c);
             if ((string)x.Attribute("picking-mode") == "Ignore") e.pickingMode = PickingMode.Ignore;
             if ((string)x.Attribute("enabled") == "false") e.SetEnabled(false);
+            foreach (var decl in ((string)x.Attribute("style") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var kv = decl.Split(':'); if (kv.Length != 2) continue;
+                string v = kv[1].Trim();
+                float.TryParse(v.TrimEnd('%').Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out var n);
+                var len = v.EndsWith('%') ? Length.Percent(n) : new Length(n);
+                switch (kv[0].Trim())
+                {
+                    case "left": e.style.left = len; break;
+                    case "top": e.style.top = len; break;
+                    case "right": e.style.right = len; break;
+                    case "bottom": e.style.bottom = len; break;
+                    case "width": e.style.width = len; break;
+                    case "height": e.style.height = len; break;
+                }
+            }
             foreach (var cx in x.Elements()) { var c = Build(cx); if (c != null) e.Add(c); }
             return e;
         }
