@@ -12,10 +12,14 @@ namespace RALMELIO.Tests
     public sealed class Game : IDisposable
     {
         public readonly StringWriter Out = new StringWriter();
-        public readonly Player Player;
         public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "ralmelio-tests-" + Guid.NewGuid().ToString("N"));
 
-        public Game(int frames = 120)
+        public Player Player { get; private set; }
+
+        public Game(int frames = 120) => Restart(frames);
+
+        /// <summary>Ends the program and starts it again on the same save folder.</summary>
+        public void Restart(int frames = 120)
         {
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveDir);
             Engine.Reset();
