@@ -111,6 +111,9 @@ namespace RALMELIO.Tests
             Assert.Equal(s.LastScore.total, SaveSystem.Data.bestScores[0]);
             Assert.Equal(2, SaveSystem.Data.highestUnlocked);
             Assert.Equal(0f, Time.timeScale);
+            g.Run("press PRÓXIMA FASE", "frames 5");
+            Assert.Equal(2, LevelSession.I.def.number);
+            Assert.Equal(LevelSession.Phase.Intro, LevelSession.I.phase);
         }
 
         [Fact]
@@ -121,6 +124,9 @@ namespace RALMELIO.Tests
             g.Run("press INICIAR NOITE", "seconds 180");
             Assert.Equal(LevelSession.Phase.Derrota, s.phase);
             Assert.Contains("DERROTA", g.Run("ui"));
+            g.Run("press TENTAR DE NOVO", "frames 5");
+            Assert.Equal(LevelSession.Phase.Intro, LevelSession.I.phase);
+            Assert.Equal(s.def.scientists, Registry.Scientists.Count);
         }
 
         [Fact]
@@ -148,6 +154,8 @@ namespace RALMELIO.Tests
             g.Run("press PAUSA", "frames 1");
             Assert.Equal(0f, Time.timeScale);
             Assert.True(s.Paused);
+            g.Run("press CONTINUAR", "frames 1");
+            Assert.Equal(1f, Time.timeScale);
         }
     }
 }
