@@ -58,9 +58,9 @@ namespace UnityPlayer
                 case "keydown": InputFeed.KeyDown(a[0]); break;
                 case "keyup": InputFeed.KeyUp(a[0]); break;
                 case "mouse": mouseX = F(a[0]); mouseY = F(a[1]); InputFeed.MouseMove(mouseX, mouseY); break;
-                case "click": InputFeed.MouseButton(a[0], true); Frames(1); InputFeed.MouseButton(a[0], false); Frames(1); break;
+                case "click": if (a[0] == "left") UIStandIn.PointerPress(new Vector2(mouseX, mouseY)); InputFeed.MouseButton(a[0], true); Frames(1); InputFeed.MouseButton(a[0], false); Frames(1); break;
                 case "scroll": InputFeed.Scroll(F(a[0])); Frames(1); break;
-                case "tap": InputFeed.TouchDown(0, F(a[0]), F(a[1])); Frames(1); InputFeed.TouchUp(0); Frames(1); break;
+                case "tap": UIStandIn.PointerPress(new Vector2(F(a[0]), F(a[1]))); InputFeed.TouchDown(0, F(a[0]), F(a[1])); Frames(1); InputFeed.TouchUp(0); Frames(1); break;
                 case "type": InputFeed.Type(rest); Frames(1); break;
                 case "press": if (!UIStandIn.Press(rest)) output.WriteLine("press: no visible button " + rest); Frames(1); break;
                 case "set":
@@ -78,7 +78,10 @@ namespace UnityPlayer
         {
             foreach (var t in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None))
                 if (filter.Length == 0 || t.gameObject.name.Contains(filter, StringComparison.OrdinalIgnoreCase))
-                    output.WriteLine(t.gameObject.name + " " + t.position);
+                {
+                    var cam = Camera.main; var sp = cam != null ? cam.WorldToScreenPoint(t.position) : Vector3.zero;
+                    output.WriteLine(t.gameObject.name + " " + t.position + (sp.z > 0 ? $" screen ({sp.x:0}, {sp.y:0})" : ""));
+                }
         }
     }
 }

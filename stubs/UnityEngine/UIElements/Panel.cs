@@ -201,13 +201,28 @@ namespace UnityEngine.UIElements
 
         static string Named(VisualElement e) => e.name.Length > 0 ? " " + e.name : "";
 
-        /// <summary>Clicks the topmost shown, enabled button whose text is this, or else holds it.</summary>
+        /// <summary>Clicks the topmost shown, enabled button whose text is this, or else holds it, or else is so named.</summary>
         public static bool Press(string text)
         {
             var buttons = Shown().OfType<Button>().Where(b => b.enabledInHierarchy).ToList();
             var b = buttons.FirstOrDefault(x => string.Equals(Plain(x.text), text, StringComparison.OrdinalIgnoreCase))
-                ?? buttons.FirstOrDefault(x => Plain(x.text).Contains(text, StringComparison.OrdinalIgnoreCase));
+                ?? buttons.FirstOrDefault(x => Plain(x.text).Contains(text, StringComparison.OrdinalIgnoreCase))
+                ?? buttons.FirstOrDefault(x => x.name == text);
             return b != null && b.Click();
+        }
+
+        /// <summary>A pointer press at a screen point (Y from the bottom): clicks the button under it, as the UI event system does.</summary>
+        public static bool PointerPress(Vector2 screen)
+        {
+            foreach (var d in Docs())
+            {
+                var panel = (Panel)d.rootVisualElement.panel;
+                var hit = panel.Pick(new Vector2(screen.x, Screen.height - screen.y) / panel.Scale);
+                for (var e = hit; e != null; e = e.parent)
+                    if (e is Button b && b.Visible) return b.Click();
+                if (hit != null) return false;
+            }
+            return false;
         }
 
         /// <summary>A field's name: its label, or else the text of the label just before it.</summary>
