@@ -99,6 +99,21 @@ namespace RALMELIO.Tests
         }
 
         [Fact]
+        public void ALostGeneratorWeakensEveryTower()
+        {
+            using var g = new Game();
+            var s = Start(g);
+            var t = Build(g, s, 1);
+            var gen = Registry.Generators[0];
+            gen.TakeDamage(gen.maxHP, DamageType.Bala, null);
+            int n = Registry.Generators.Count;
+            g.Run("frames 1");
+            Assert.Equal((n - 1f) / n, s.PowerEfficiency, 3);
+            Assert.Equal(t.Cur.damage * (n - 1f) / n, t.Damage, 3);
+            Assert.Contains($"ENERGIA {Mathf.RoundToInt((n - 1f) / n * 100)}%", g.Run("frames 1", "ui"));
+        }
+
+        [Fact]
         public void ClickingATowerOrAScientistShowsItInTheSelectionPanel()
         {
             using var g = new Game();
