@@ -28,6 +28,21 @@ namespace RALMELIO.Tests
             Player.Frames(frames);
         }
 
+        /// <summary>Writes a save with levels up to this one unlocked and this one current.</summary>
+        public static void Unlock(int level)
+        {
+            RALMELIO.SaveSystem.Data.highestUnlocked = level; RALMELIO.SaveSystem.Data.currentLevel = level; RALMELIO.SaveSystem.Save();
+        }
+
+        /// <summary>Level n from the menu (New game, or Continue on a save unlocked to n), past its intro, in daytime.</summary>
+        public RALMELIO.LevelSession StartLevel(int level = 1)
+        {
+            if (level > 1) { Unlock(level); Restart(); Run("press CONTINUAR"); }
+            else Run("press INICIAR JOGO", "press NORMAL");
+            Run("frames 30", "press COMEÇAR", "frames 5");
+            return RALMELIO.LevelSession.I;
+        }
+
         /// <summary>Runs script lines and returns what they printed.</summary>
         public string Run(params string[] lines)
         {

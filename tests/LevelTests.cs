@@ -6,13 +6,6 @@ namespace RALMELIO.Tests
 {
     public class LevelTests
     {
-        /// <summary>Level 1 from the menu, past its intro dialog, in daytime.</summary>
-        static LevelSession Start(Game g)
-        {
-            g.Run("press INICIAR JOGO", "press NORMAL", "frames 30", "press COMEÇAR", "frames 5");
-            return LevelSession.I;
-        }
-
         /// <summary>Runs frames, killing every enemy on the map, until the phase leaves Noite.</summary>
         static void DefendNight(Game g, LevelSession s)
         {
@@ -27,7 +20,7 @@ namespace RALMELIO.Tests
         public void LevelStartsWithItsGeneratorsCagesScientistsAndHud()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             Assert.Equal(LevelSession.Phase.Dia, s.phase);
             Assert.Equal(s.layout.generators.Count, Registry.Generators.Count);
             Assert.NotEmpty(Registry.Generators);
@@ -43,7 +36,7 @@ namespace RALMELIO.Tests
         public void NightButtonStartsTheNightAndTheSpawnerSendsItsWaves()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             g.Run("press INICIAR NOITE", "seconds 25");
             Assert.Equal(LevelSession.Phase.Noite, s.phase);
             Assert.NotEmpty(Registry.Enemies);
@@ -54,7 +47,7 @@ namespace RALMELIO.Tests
         public void ABuiltTowerKillsAnEnemyInRangeAndTheKillPays()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             var sci = Registry.Scientists[0];
             var pos = sci.transform.position + new Vector3(4f, 0, 0);
             var tower = Tower.Create(s.content.Tower(TowerKind.Metralhadora), pos, s.transform);
@@ -75,7 +68,7 @@ namespace RALMELIO.Tests
         public void AnEnemyThatReachesAGeneratorDamagesIt()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             var gen = Registry.Generators[0];
             s.Spawner.SpawnExtra("soldado", gen.transform.position + new Vector3(12f, 0, 0));
             g.Run("seconds 10");
@@ -86,7 +79,7 @@ namespace RALMELIO.Tests
         public void ASurvivedNightEndsWithTheDayReward()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             int before = s.Resources;
             g.Run("press INICIAR NOITE");
             DefendNight(g, s);
@@ -100,7 +93,7 @@ namespace RALMELIO.Tests
         public void WinningTheLastNightGivesVictoryAScoreAndTheNextLevel()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             while (s.phase == LevelSession.Phase.Dia)
             {
                 g.Run("press INICIAR NOITE");
@@ -120,7 +113,7 @@ namespace RALMELIO.Tests
         public void LosingEveryScientistGivesDefeat()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             g.Run("press INICIAR NOITE", "seconds 180");
             Assert.Equal(LevelSession.Phase.Derrota, s.phase);
             Assert.Contains("DERROTA", g.Run("ui"));
@@ -133,7 +126,7 @@ namespace RALMELIO.Tests
         public void SpendRefusesWhatCannotBePaid()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             int have = s.Resources;
             Assert.False(s.Spend(have + 1, true));
             Assert.Equal(have, s.Resources);
@@ -146,7 +139,7 @@ namespace RALMELIO.Tests
         public void SpeedCyclesThroughItsStepsAndPauseStopsTime()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             g.Run("press VELOCIDADE", "frames 1");
             Assert.Equal(2f, Time.timeScale);
             g.Run("press VELOCIDADE", "press VELOCIDADE", "frames 1");

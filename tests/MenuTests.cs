@@ -5,11 +5,6 @@ namespace RALMELIO.Tests
 {
     public class MenuTests
     {
-        static void Unlock(int level)
-        {
-            SaveSystem.Data.highestUnlocked = level; SaveSystem.Data.currentLevel = level; SaveSystem.Save();
-        }
-
         [Fact]
         public void NewGameWithItsDifficultyStartsLevelOne()
         {
@@ -26,7 +21,7 @@ namespace RALMELIO.Tests
         {
             using var g = new Game();
             Assert.DoesNotContain("CONTINUAR", g.Run("ui"));
-            Unlock(2);
+            Game.Unlock(2);
             g.Restart();
             g.Run("press CONTINUAR", "frames 30");
             Assert.Equal(2, LevelSession.I.def.number);
@@ -36,7 +31,7 @@ namespace RALMELIO.Tests
         public void LoadGameOffersOnlyUnlockedLevels()
         {
             using var g = new Game();
-            Unlock(2);
+            Game.Unlock(2);
             g.Restart();
             string page = g.Run("press INICIAR JOGO", "press CARREGAR JOGO", "ui");
             Assert.Contains("button: 2. ", page);

@@ -7,20 +7,6 @@ namespace RALMELIO.Tests
 {
     public class PlayerTests
     {
-        /// <summary>Level n (unlocked in the save) from Continue, past its intro, in daytime.</summary>
-        static LevelSession Start(Game g, int level = 1)
-        {
-            if (level > 1)
-            {
-                SaveSystem.Data.highestUnlocked = level; SaveSystem.Data.currentLevel = level; SaveSystem.Save();
-                g.Restart();
-                g.Run("press CONTINUAR");
-            }
-            else g.Run("press INICIAR JOGO", "press NORMAL");
-            g.Run("frames 30", "press COMEÇAR", "frames 5");
-            return LevelSession.I;
-        }
-
         /// <summary>The mouse command that puts the pointer over a world point.</summary>
         static string Mouse(Vector3 world)
         {
@@ -55,7 +41,7 @@ namespace RALMELIO.Tests
         public void EachCardPlacesItsTowerWithAClick()
         {
             using var g = new Game();
-            var s = Start(g, 4);
+            var s = g.StartLevel(4);
             g.Run("type karlverba");
             for (int card = 1; card <= 9; card++)
                 g.Run("press card-" + card, Mouse(FreeSpot(s)), "frames 1", "click left");
@@ -68,7 +54,7 @@ namespace RALMELIO.Tests
         public void PlacementIsRefusedOnABlockedSpotALockedCardAndWithoutMoney()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             g.Run("press card-1", Mouse(Registry.Generators[0].transform.position), "frames 1", "click left");
             Assert.Empty(Registry.Towers);
             Assert.Contains("Área do gerador.", g.Run("ui"));
@@ -83,7 +69,7 @@ namespace RALMELIO.Tests
         public void MoreScientistsBuildFasterForAShareOfTheCost()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             var p = FreeSpot(s);
             g.Run("press card-1", Mouse(p), "frames 1", "click left");
             var t = Registry.Towers.Single();
@@ -102,7 +88,7 @@ namespace RALMELIO.Tests
         public void ALostGeneratorWeakensEveryTower()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             var t = Build(g, s, 1);
             var gen = Registry.Generators[0];
             gen.TakeDamage(gen.maxHP, DamageType.Bala, null);
@@ -117,7 +103,7 @@ namespace RALMELIO.Tests
         public void ClickingATowerOrAScientistShowsItInTheSelectionPanel()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             var t = Build(g, s, 1);
             Assert.Contains("sel-title: Metralhadora", g.Run(Mouse(t.transform.position + Vector3.up * 3.3f), "click left", "frames 1", "ui"));
             var sci = Registry.Scientists.First(x => x.IsIdle);
@@ -130,7 +116,7 @@ namespace RALMELIO.Tests
         public void UpgradeUpToTheCapThenSellForHalfOfWhatWasSpent()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             g.Run("type karlverba");
             var t = Build(g, s, 1);
             g.Run(Mouse(t.transform.position + Vector3.up * 3.3f), "click left", "frames 1");
@@ -153,7 +139,7 @@ namespace RALMELIO.Tests
         public void TowerViewIsEnteredFromTheSelectionAndLeftWithEscape()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             var t = Build(g, s, 1);
             g.Run(Mouse(t.transform.position + Vector3.up * 3.3f), "click left", "frames 1", "press btn-view", "frames 2");
             Assert.True(RTSCamera.I.InTowerView);
@@ -167,7 +153,7 @@ namespace RALMELIO.Tests
         public void Experimental9000FiresWhereAimedUntilItsUsesRunOut()
         {
             using var g = new Game();
-            var s = Start(g, 3);
+            var s = g.StartLevel(3);
             g.Run("type karlverba");
             var t = (Experimental9000Tower)Build(g, s, 5);
             g.Run(Mouse(t.transform.position + Vector3.up * 3.3f), "click left", "frames 1");
@@ -189,7 +175,7 @@ namespace RALMELIO.Tests
         public void RightClickSendsTheSelectedScientistToAPoint()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             var sci = Registry.Scientists[0];
             var to = sci.transform.position + new Vector3(6f, 0, 6f);
             g.Run(Mouse(sci.Position), "click left", Mouse(to), "click right", "seconds 10");
@@ -200,7 +186,7 @@ namespace RALMELIO.Tests
         public void EscapeAndCancelBackOutOneStepAtATime()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             g.Run("key digit1");
             Assert.Equal(PlayerController.Mode.Construindo, PlayerController.I.mode);
             g.Run("press CANCELAR");
@@ -216,7 +202,7 @@ namespace RALMELIO.Tests
         public void CheatsActOnlyWhenTypedWhole()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             int before = s.Resources;
             g.Run("type verba", "type karlverb");
             Assert.Equal(before, s.Resources);
@@ -233,7 +219,7 @@ namespace RALMELIO.Tests
         public void PrisonersOfCagesLeftStandingJoinTheNextLevel()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             int cages = Registry.Cages.Count;
             Assert.True(cages > 0);
             g.Run("type karlpular", "frames 2", "press PRÓXIMA FASE", "frames 5");
