@@ -25,7 +25,7 @@ namespace UnityPlayer
     }
 
     /// <summary>Runs script commands against the game: frames, seconds, key, keydown, keyup,
-    /// mouse, click, scroll, tap, type, press TEXT, set FIELD = VALUE, ui, objects, quit.</summary>
+    /// mouse, click, scroll, tap, touch, type, press TEXT, set FIELD = VALUE, ui, objects, quit.</summary>
     public sealed class Player
     {
         readonly TextWriter output;
@@ -57,10 +57,16 @@ namespace UnityPlayer
                 case "key": InputFeed.KeyDown(a[0]); Frames(1); InputFeed.KeyUp(a[0]); Frames(1); break;
                 case "keydown": InputFeed.KeyDown(a[0]); break;
                 case "keyup": InputFeed.KeyUp(a[0]); break;
-                case "mouse": mouseX = F(a[0]); mouseY = F(a[1]); InputFeed.MouseMove(mouseX, mouseY); break;
+                case "mouse": Pointer(a[0], a[1]); break;
                 case "click": if (a[0] == "left") UIStandIn.PointerPress(new Vector2(mouseX, mouseY)); InputFeed.MouseButton(a[0], true); Frames(1); InputFeed.MouseButton(a[0], false); Frames(1); break;
                 case "scroll": InputFeed.Scroll(F(a[0])); Frames(1); break;
-                case "tap": UIStandIn.PointerPress(new Vector2(F(a[0]), F(a[1]))); InputFeed.TouchDown(0, F(a[0]), F(a[1])); Frames(1); InputFeed.TouchUp(0); Frames(1); break;
+                // A button clicks when the finger lifts, as in UI Toolkit, so the game sees the touch begin over it.
+                case "tap": Pointer(a[0], a[1]); InputFeed.TouchDown(0, mouseX, mouseY); Frames(1); UIStandIn.PointerPress(new Vector2(mouseX, mouseY)); InputFeed.TouchUp(0); Frames(1); break;
+                case "touch":
+                    if (a[0] == "up") { InputFeed.TouchUp(int.Parse(a[1])); break; }
+                    Pointer(a[2], a[3]);
+                    if (a[0] == "down") InputFeed.TouchDown(int.Parse(a[1]), mouseX, mouseY); else InputFeed.TouchMove(int.Parse(a[1]), mouseX, mouseY);
+                    break;
                 case "type": InputFeed.Type(rest); Frames(1); break;
                 case "press": if (!UIStandIn.Press(rest)) output.WriteLine("press: no visible button " + rest); Frames(1); break;
                 case "set":
@@ -73,6 +79,9 @@ namespace UnityPlayer
                 default: output.WriteLine("unknown command: " + cmd); break;
             }
         }
+
+        /// <summary>Moves the mouse pointer; a finger moves it too, as a touch screen moves a PC's cursor.</summary>
+        void Pointer(string x, string y) { mouseX = F(x); mouseY = F(y); InputFeed.MouseMove(mouseX, mouseY); }
 
         void Objects(string filter)
         {
