@@ -58,9 +58,9 @@ namespace UnityPlayer
                 case "keydown": InputFeed.KeyDown(a[0]); break;
                 case "keyup": InputFeed.KeyUp(a[0]); break;
                 case "mouse": Pointer(a[0], a[1]); break;
-                case "click": if (a[0] == "left") UIStandIn.PointerPress(new Vector2(mouseX, mouseY)); InputFeed.MouseButton(a[0], true); Frames(1); InputFeed.MouseButton(a[0], false); Frames(1); break;
+                case "click": InputFeed.MouseButton(a[0], true); Frames(1); if (a[0] == "left") UIStandIn.PointerPress(new Vector2(mouseX, mouseY)); InputFeed.MouseButton(a[0], false); Frames(1); break;
                 case "scroll": InputFeed.Scroll(F(a[0])); Frames(1); break;
-                // A button clicks when the finger lifts, as in UI Toolkit, so the game sees the touch begin over it.
+                // A button clicks when the finger or mouse button lifts, as in UI Toolkit, so the game sees the press begin over it.
                 case "tap": Pointer(a[0], a[1]); InputFeed.TouchDown(0, mouseX, mouseY); Frames(1); UIStandIn.PointerPress(new Vector2(mouseX, mouseY)); InputFeed.TouchUp(0); Frames(1); break;
                 case "touch":
                     if (a[0] == "up") { InputFeed.TouchUp(int.Parse(a[1])); break; }

@@ -189,13 +189,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object and resets time, so a new game can start in the same process.</summary>
+        /// <summary>Destroys every object and resets time and input, so a new game can start in the same process.</summary>
         public static void Reset()
         {
             foreach (var g in gameObjects.ToArray()) if (!g.destroyed && g.transform.parent == null) DestroyNow(g);
             gameObjects.Clear(); behaviours.Clear(); destroyQueue.Clear(); timedDestroys.Clear();
             coroutines.Clear(); invokes.Clear(); dirty = true; QuitRequested = false;
             Time.ResetClock();
+            InputSystem.InputFeed.Reset();
         }
     }
 }

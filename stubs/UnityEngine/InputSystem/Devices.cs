@@ -23,7 +23,8 @@ namespace UnityEngine.InputSystem
 
     public class Keyboard
     {
-        public static Keyboard current { get; } = new Keyboard();
+        public static Keyboard current { get; private set; } = new Keyboard();
+        internal static void Renew() => current = new Keyboard();
 
         internal readonly ButtonControl[] keys = new ButtonControl[Enum.GetValues<Key>().Length];
         private Keyboard() { for (int i = 0; i < keys.Length; i++) keys[i] = new ButtonControl(); }
@@ -74,7 +75,8 @@ namespace UnityEngine.InputSystem
 
     public class Mouse
     {
-        public static Mouse current { get; } = new Mouse();
+        public static Mouse current { get; private set; } = new Mouse();
+        internal static void Renew() => current = new Mouse();
 
         public Vector2Control position { get; } = new Vector2Control();
         public Vector2Control delta { get; } = new Vector2Control();

@@ -9,7 +9,7 @@ namespace UnityEngine.InputSystem.EnhancedTouch
 {
     public static class EnhancedTouchSupport
     {
-        public static bool enabled { get; private set; }
+        public static bool enabled { get; internal set; }
         public static void Enable() => enabled = true;
     }
 

@@ -42,6 +42,14 @@ namespace UnityEngine.InputSystem
             while (text.Count > 0) Keyboard.current.SendText(text.Dequeue());
         }
 
+        /// <summary>Fresh devices, no touches and touch support off, as at a program's start.</summary>
+        public static void Reset()
+        {
+            Keyboard.Renew(); Mouse.Renew();
+            recs.Clear(); text.Clear(); touches = Array.Empty<Touch>();
+            EnhancedTouch.EnhancedTouchSupport.enabled = false;
+        }
+
         /// <summary>Key names are Unity's Key enum names, any case (w, space, escape, leftShift, digit1...).</summary>
         public static void KeyDown(string keyName) => Find(keyName).Set(true);
         public static void KeyUp(string keyName) => Find(keyName).Set(false);
