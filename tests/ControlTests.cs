@@ -9,12 +9,6 @@ namespace RALMELIO.Tests
         // Centres of the HUD's touch placement buttons (Y from the bottom).
         const string Confirmar = "tap 1624 211", Voltar = "tap 1694 211";
 
-        static LevelSession Start(Game g)
-        {
-            g.Run("press INICIAR JOGO", "press NORMAL", "frames 30", "press COMEÇAR", "frames 5");
-            return LevelSession.I;
-        }
-
         static Camera Cam => RTSCamera.I.cam;
         /// <summary>The ground point at the screen's centre, which is the camera's pivot.</summary>
         static Vector3 Pivot() { Util.ScreenToGround(Cam, new Vector2(960, 540), out var p); return p; }
@@ -27,7 +21,7 @@ namespace RALMELIO.Tests
         public void KeysPanForwardAndRotateTheCamera()
         {
             using var g = new Game();
-            Start(g);
+            g.StartLevel();
             var p0 = Pivot(); var forward = Util.Flat(Cam.transform.forward).normalized;
             g.Run("keydown w", "seconds 1", "keyup w", "frames 60");
             Assert.True(Vector3.Dot(Pivot() - p0, forward) > 10);
@@ -40,9 +34,8 @@ namespace RALMELIO.Tests
         public void MiddleDragRotatesScrollZoomsAndTheWindowEdgePans()
         {
             using var g = new Game();
-            Start(g);
+            g.StartLevel();
             float y0 = Yaw, d0 = Dist;
-            // The pointer stays where an earlier game left it, so the drag starts from a known point.
             g.Run("mouse 960 540", "frames 1", "mouse 1000 540", "click middle", "frames 60");
             Assert.Equal(10, Mathf.DeltaAngle(y0, Yaw), 1);
             g.Run("scroll 1", "frames 60");
@@ -56,7 +49,7 @@ namespace RALMELIO.Tests
         public void OneFingerDragPansPinchZoomsAndTwistRotates()
         {
             using var g = new Game();
-            Start(g);
+            g.StartLevel();
             var grabbed = Pivot();
             g.Run("touch down 0 960 540", "frames 1", "touch move 0 1060 540", "frames 1", "touch move 0 1160 540", "frames 1", "touch up 0", "frames 1");
             Assert.Equal(1160, OnScreen(grabbed).x, 0);
@@ -78,7 +71,7 @@ namespace RALMELIO.Tests
         public void TapSelectsAScientistAndATapOnTheGroundSendsItThere()
         {
             using var g = new Game();
-            Start(g);
+            g.StartLevel();
             var sci = Registry.Scientists[0];
             g.Run(Tap(sci.transform.position));
             Assert.Equal(new[] { sci }, PlayerController.I.selected);
@@ -92,7 +85,7 @@ namespace RALMELIO.Tests
         public void TouchPlacementBuildsAtTheTappedSpotOnConfirmBackCancelsAndATapSelectsTheTower()
         {
             using var g = new Game();
-            var s = Start(g);
+            var s = g.StartLevel();
             var pc = PlayerController.I;
             var sci = Registry.Scientists[0];
             var spot = new Vector3(10.5f, 0, -1.5f);
@@ -115,7 +108,7 @@ namespace RALMELIO.Tests
         public void LongPressClearsTheSelection()
         {
             using var g = new Game();
-            Start(g);
+            g.StartLevel();
             var sci = Registry.Scientists[0];
             var at = sci.transform.position;
             g.Run(Tap(at), "touch down 0 600 300", "seconds 1", "touch up 0", "frames 2");
