@@ -15,7 +15,7 @@ namespace RALMELIO.Tests
         static float Yaw => Cam.transform.eulerAngles.y;
         static float Dist => Vector3.Distance(Cam.transform.position, Pivot());
         static Vector3 OnScreen(Vector3 world) => Cam.WorldToScreenPoint(world);
-        static string Tap(Vector3 world) { var s = OnScreen(world); return $"tap {Mathf.RoundToInt(s.x)} {Mathf.RoundToInt(s.y)}"; }
+        static string Tap(Vector3 world) => Game.At("tap", world);
 
         [Fact]
         public void KeysPanForwardAndRotateTheCamera()

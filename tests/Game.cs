@@ -43,6 +43,19 @@ namespace RALMELIO.Tests
             return RALMELIO.LevelSession.I;
         }
 
+        /// <summary>Runs frames until done holds, at most max of them.</summary>
+        public void FramesUntil(Func<bool> done, int max)
+        {
+            for (int i = 0; i < max && !done(); i++) Player.Frames(1);
+        }
+
+        /// <summary>A pointer command (mouse, tap) at the screen point where the camera sees this world point.</summary>
+        public static string At(string command, UnityEngine.Vector3 world)
+        {
+            var p = RALMELIO.RTSCamera.I.cam.WorldToScreenPoint(world);
+            return FormattableString.Invariant($"{command} {p.x:0.#} {p.y:0.#}");
+        }
+
         /// <summary>Runs script lines and returns what they printed.</summary>
         public string Run(params string[] lines)
         {

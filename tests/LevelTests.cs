@@ -52,13 +52,13 @@ namespace RALMELIO.Tests
             var pos = sci.transform.position + new Vector3(4f, 0, 0);
             var tower = Tower.Create(s.content.Tower(TowerKind.Metralhadora), pos, s.transform);
             sci.AssignJob(tower);
-            for (int i = 0; i < 6000 && !tower.built; i++) g.Player.Frames(1);
+            g.FramesUntil(() => tower.built, 6000);
             Assert.True(tower.built);
             var zumbi = s.content.Enemy("zumbi");
             int before = s.Resources;
             s.Spawner.SpawnExtra("zumbi", pos + new Vector3(0, 0, 6f));
             var enemy = Registry.Enemies.Single();
-            for (int i = 0; i < 3000 && enemy.IsAlive; i++) g.Player.Frames(1);
+            g.FramesUntil(() => !enemy.IsAlive, 3000);
             Assert.False(enemy.IsAlive);
             Assert.Equal(before + zumbi.reward, s.Resources);
             Assert.Equal(1, tower.kills);

@@ -7,12 +7,7 @@ namespace RALMELIO.Tests
 {
     public class PlayerTests
     {
-        /// <summary>The mouse command that puts the pointer over a world point.</summary>
-        static string Mouse(Vector3 world)
-        {
-            var p = RTSCamera.I.cam.WorldToScreenPoint(world);
-            return FormattableString.Invariant($"mouse {p.x:0.#} {p.y:0.#}");
-        }
+        static string Mouse(Vector3 world) => Game.At("mouse", world);
 
         /// <summary>A free building spot, as PlayerController judges it, nearest the build centre.</summary>
         static Vector3 FreeSpot(LevelSession s)
@@ -33,7 +28,7 @@ namespace RALMELIO.Tests
             var p = FreeSpot(s);
             g.Run("press card-" + card, Mouse(p), "frames 1", "click left");
             var t = Registry.Towers.Last();
-            for (int i = 0; i < 20000 && !t.built; i++) g.Player.Frames(1);
+            g.FramesUntil(() => t.built, 20000);
             return t;
         }
 
@@ -75,7 +70,7 @@ namespace RALMELIO.Tests
             var t = Registry.Towers.Single();
             int before = s.Resources;
             g.Run("press TODOS", Mouse(p + Vector3.up * 3.3f), "frames 1", "click right");
-            for (int i = 0; i < 1200 && t.WorkerCount < 4; i++) g.Player.Frames(1);
+            g.FramesUntil(() => t.WorkerCount >= 4, 1200);
             Assert.Equal(4, t.WorkerCount);
             Assert.Equal(before - 3 * 4, s.Resources);
             Assert.Equal(t.def.cost + 3 * 4, t.spent);
@@ -125,7 +120,7 @@ namespace RALMELIO.Tests
                 int cost = t.UpgradeCost, before = s.Resources;
                 g.Run("frames 1", "press btn-upgrade");
                 Assert.Equal(before - cost, s.Resources);
-                for (int i = 0; i < 20000 && t.upgrading; i++) g.Player.Frames(1);
+                g.FramesUntil(() => !t.upgrading, 20000);
                 Assert.Equal(lvl, t.level);
             }
             Assert.Contains("button btn-upgrade (off): NÍVEL MÁXIMO", g.Run("frames 1", "ui"));
@@ -159,7 +154,7 @@ namespace RALMELIO.Tests
             g.Run(Mouse(t.transform.position + Vector3.up * 3.3f), "click left", "frames 1");
             for (int shot = 1; shot <= 2; shot++)
             {
-                for (int i = 0; i < 20000 && !t.Ready; i++) g.Player.Frames(1);
+                g.FramesUntil(() => t.Ready, 20000);
                 g.Run("frames 1", "press btn-fire");
                 Assert.Equal(PlayerController.Mode.Mirando9000, PlayerController.I.mode);
                 g.Run(Mouse(t.transform.position + new Vector3(0, 0, 20f)), "click left");

@@ -216,10 +216,10 @@ namespace UnityEngine.UIElements
         {
             foreach (var d in Docs())
             {
-                var panel = (Panel)d.rootVisualElement.panel;
-                var hit = panel.Pick(new Vector2(screen.x, Screen.height - screen.y) / panel.Scale);
+                var panel = d.rootVisualElement.panel;
+                var hit = panel.Pick(RuntimePanelUtils.ScreenToPanel(panel, new Vector2(screen.x, Screen.height - screen.y)));
                 for (var e = hit; e != null; e = e.parent)
-                    if (e is Button b && b.Visible) return b.Click();
+                    if (e is Button b) return b.Click();
                 if (hit != null) return false;
             }
             return false;
