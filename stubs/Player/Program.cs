@@ -85,10 +85,11 @@ namespace UnityPlayer
 
         void Objects(string filter)
         {
+            var cam = Camera.main;
             foreach (var t in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None))
                 if (filter.Length == 0 || t.gameObject.name.Contains(filter, StringComparison.OrdinalIgnoreCase))
                 {
-                    var cam = Camera.main; var sp = cam != null ? cam.WorldToScreenPoint(t.position) : Vector3.zero;
+                    var sp = cam != null ? cam.WorldToScreenPoint(t.position) : Vector3.zero;
                     output.WriteLine(t.gameObject.name + " " + t.position + (sp.z > 0 ? $" screen ({sp.x:0}, {sp.y:0})" : ""));
                 }
         }
