@@ -587,6 +587,8 @@ namespace RALMELIO
             var mat = Application.isPlaying ? skyInstance : null;
             if (mat != null)
             {
+                // Puts the procedural copy back when the half of the cycle in use has no sky set.
+                if (RenderSettings.skybox != mat) { RenderSettings.skybox = mat; DynamicGI.UpdateEnvironment(); }
                 mat.SetFloat("_Exposure", Mathf.Lerp(daySkyExposure, nightSkyExposure, t) + f * 0.5f);
                 mat.SetFloat("_AtmosphereThickness", Mathf.Lerp(1.4f, 0.7f, t));
                 mat.SetColor("_SkyTint", Color.Lerp(new Color(0.55f, 0.52f, 0.5f), moonColor * 0.45f, t) * alien);

@@ -44,6 +44,21 @@ namespace RALMELIO.Tests
         }
 
         [Fact]
+        public void WithOnlyADaySkyTheNightFallsBackToTheProceduralSky()
+        {
+            using var g = new Game();
+            g.StartLevel();
+            Atmosphere.I.enabled = false;
+            var go = new GameObject("Atmosfera"); go.SetActive(false);
+            go.AddComponent<Atmosphere>().daySky = new Material(Shader.Find("Skybox/6 Sided"));
+            go.SetActive(true);
+            g.Run("frames 2");
+            Assert.Equal("Skybox/6 Sided", RenderSettings.skybox.shader.name);
+            g.Run("press INICIAR NOITE", "seconds 6");
+            Assert.Equal("Skybox/Procedural", RenderSettings.skybox.shader.name);
+        }
+
+        [Fact]
         public void ABuiltTowerKillsAnEnemyInRangeAndTheKillPays()
         {
             using var g = new Game();
