@@ -170,11 +170,11 @@ namespace RALMELIO
                 rig.shieldBubble = m.GetComponent<MeshRenderer>();
                 rig.shieldBubble.shadowCastingMode = ShadowCastingMode.Off;
             }
-            // This runs last, so for air enemies it reaches every mesh under root, including the
-            // shield bubble and anything outside body; ground enemies' shadow settings are left as
+            // This runs last, so for air enemies it reaches every mesh under root but the shield
+            // bubble, including anything outside body; ground enemies' shadow settings are left as
             // they were.
             foreach (var r in root.GetComponentsInChildren<MeshRenderer>())
-                if (d.isAir) r.shadowCastingMode = ShadowCastingMode.On;
+                if (d.isAir && r != rig.shieldBubble) r.shadowCastingMode = ShadowCastingMode.On;
             return rig;
         }
     }

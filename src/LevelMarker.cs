@@ -121,7 +121,7 @@ namespace RALMELIO
                     case MarkerKind.Entrada:
                         L.entrances.Add(pos);
                         // All entrances share one no-build radius, the largest one found.
-                        L.entranceBlock = Mathf.Max(L.entranceBlock, m.radius);
+                        L.entranceBlock = L.entrances.Count == 1 ? m.radius : Mathf.Max(L.entranceBlock, m.radius);
                         break;
                     case MarkerKind.Gerador:
                         L.generators.Add(pos);

@@ -98,7 +98,7 @@ namespace RALMELIO
         /// </summary>
         public static Material Transparent(Color c)
         {
-            string k = $"tr{c}";
+            string k = $"tr{c.r:R}|{c.g:R}|{c.b:R}|{c.a:R}";
             if (cache.TryGetValue(k, out var m)) return m;
             m = Template("LitTransparent", "Universal Render Pipeline/Lit");
             ConfigureTransparent(m, false);

@@ -161,7 +161,8 @@ namespace RALMELIO
             float dt = Time.unscaledDeltaTime;
             var kb = Keyboard.current; var mouse = Mouse.current;
 
-            if (towerView != null)
+            // By reference: a destroyed anchor compares equal to null, and its tower must still be left.
+            if (!ReferenceEquals(towerView, null))
             {
                 // The tower was destroyed: leave tower view, with the orbit placement applied from
                 // the next frame.

@@ -160,7 +160,8 @@ namespace RALMELIO
             // there is no Atmosphere. At Night 0.5 with the default, the intensity is 15.
             flashlight.intensity = Mathf.Lerp(0, Atmosphere.I != null ? Atmosphere.I.flashlightIntensity : 30f, night);
 
-            if (job != null)
+            // By reference, so a destroyed tower still reaches the release below.
+            if (!ReferenceEquals(job, null))
             {
                 // Drops the job once the tower no longer needs work.
                 if (job == null || !job.NeedsWork) { ReleaseJob(); state = State.Ocioso; }

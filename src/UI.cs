@@ -21,13 +21,14 @@ namespace RALMELIO
     {
         /// <summary>
         /// Uses the shared asset when it exists; otherwise builds a runtime PanelSettings with the
-        /// theme stylesheet. Either way it is configured at scale 1.
+        /// theme stylesheet, configured at scale 1. The shared asset keeps the scale that
+        /// ApplyUserScale gave it.
         /// </summary>
         public static PanelSettings Panel()
         {
             var ps = Resources.Load<PanelSettings>("UI/R645Panel");
-            if (ps == null) { ps = ScriptableObject.CreateInstance<PanelSettings>(); ps.themeStyleSheet = Resources.Load<ThemeStyleSheet>("UI/R645Theme"); }
-            Configure(ps, 1f); return ps;
+            if (ps == null) { ps = ScriptableObject.CreateInstance<PanelSettings>(); ps.themeStyleSheet = Resources.Load<ThemeStyleSheet>("UI/R645Theme"); Configure(ps, 1f); }
+            return ps;
         }
 
         /// <summary>
@@ -114,7 +115,7 @@ namespace RALMELIO
             var el = root.panel.Pick(panelPos);
             // Because menu roots ignore picking, a hit here means a real element, and hidden
             // elements do not count.
-            return el != null && el.resolvedStyle.display != DisplayStyle.None;
+            return el != null && root.Contains(el) && el.resolvedStyle.display != DisplayStyle.None;
         }
 
         public static Vector2 ScreenToPanel(VisualElement root, Vector2 screen)

@@ -91,6 +91,7 @@ namespace UnityEngine.UIElements
         }
         public void Clear() { foreach (var c in children) c.parent = null; children.Clear(); }
         public void RemoveFromHierarchy() { parent?.children.Remove(this); parent = null; }
+        public bool Contains(VisualElement child) { for (var e = child; e != null; e = e.parent) if (e == this) return true; return false; }
         public void SetEnabled(bool value) => enabledSelf = value;
 
         public void AddToClassList(string c) => classes.Add(c);
