@@ -76,7 +76,7 @@ namespace RALMELIO
         {
             // Not quantized, so each distinct colour and intensity makes a new entry. Intensity
             // multiplies the emission colour: (1, 0.5, 0) at 3 becomes (3, 1.5, 0).
-            string k = $"em{baseC}{emis}{intensity}";
+            string k = $"em{baseC.r:R}|{baseC.g:R}|{baseC.b:R}|{baseC.a:R}|{emis.r:R}|{emis.g:R}|{emis.b:R}|{emis.a:R}|{intensity}";
             if (cache.TryGetValue(k, out var m)) return m;
             m = Template("LitEmissive", "Universal Render Pipeline/Lit");
             m.SetColor("_BaseColor", baseC);
