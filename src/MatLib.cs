@@ -59,6 +59,10 @@ namespace RALMELIO
         static Color Q(Color c) => new Color(Mathf.Round(c.r * 40f) / 40f, Mathf.Round(c.g * 40f) / 40f,
             Mathf.Round(c.b * 40f) / 40f, Mathf.Round(c.a * 40f) / 40f);
 
+        /// <summary>Key text for a colour with every channel in round-trip form, so colours that
+        /// differ in any digit get their own entries.</summary>
+        static string Exact(Color c) => $"{c.r:R}|{c.g:R}|{c.b:R}|{c.a:R}";
+
         public static Material Lit(Color c, float smooth = 0.25f, float metal = 0f)
         {
             c = Q(c);
@@ -76,7 +80,7 @@ namespace RALMELIO
         {
             // Not quantized, so each distinct colour and intensity makes a new entry. Intensity
             // multiplies the emission colour: (1, 0.5, 0) at 3 becomes (3, 1.5, 0).
-            string k = $"em{baseC.r:R}|{baseC.g:R}|{baseC.b:R}|{baseC.a:R}|{emis.r:R}|{emis.g:R}|{emis.b:R}|{emis.a:R}|{intensity}";
+            string k = $"em{Exact(baseC)}|{Exact(emis)}|{intensity}";
             if (cache.TryGetValue(k, out var m)) return m;
             m = Template("LitEmissive", "Universal Render Pipeline/Lit");
             m.SetColor("_BaseColor", baseC);
@@ -98,7 +102,7 @@ namespace RALMELIO
         /// </summary>
         public static Material Transparent(Color c)
         {
-            string k = $"tr{c.r:R}|{c.g:R}|{c.b:R}|{c.a:R}";
+            string k = $"tr{Exact(c)}";
             if (cache.TryGetValue(k, out var m)) return m;
             m = Template("LitTransparent", "Universal Render Pipeline/Lit");
             ConfigureTransparent(m, false);
