@@ -145,16 +145,16 @@ namespace RALMELIO
             if (clip == null) return null;
             // The source is added to the followed object, so it moves and is destroyed with it. It
             // is returned so the caller can stop or remove it.
-            var go = follow.gameObject.AddComponent<AudioSource>();
-            go.clip = clip; go.loop = true;
-            go.spatialBlend = 1f; go.rolloffMode = AudioRolloffMode.Linear;
-            go.minDistance = 4f; go.maxDistance = 60f; go.dopplerLevel = 0f;
-            go.volume = vol * I.sfx;
+            var src = follow.gameObject.AddComponent<AudioSource>();
+            src.clip = clip; src.loop = true;
+            src.spatialBlend = 1f; src.rolloffMode = AudioRolloffMode.Linear;
+            src.minDistance = 4f; src.maxDistance = 60f; src.dopplerLevel = 0f;
+            src.volume = vol * I.sfx;
             // Starting at a random point in the first 90% keeps several loops of the same clip
             // from sounding in unison.
-            go.time = Random.Range(0f, clip.length * 0.9f);
-            go.Play();
-            return go;
+            src.time = Random.Range(0f, clip.length * 0.9f);
+            src.Play();
+            return src;
         }
 
         public static void Music(string key)
@@ -187,12 +187,12 @@ namespace RALMELIO
             // Volume moves 0.5 units per second of unscaled time. Fading from 0 to the default
             // music level of 0.55 takes 1.1 s; a full fade from 0 to 1 takes 2 s.
             float dt = Time.unscaledDeltaTime * 0.5f; // ~2s de crossfade
-            var inAct = musicOnA ? musicA : musicB;
-            var out_ = musicOnA ? musicB : musicA;
-            inAct.volume = Mathf.MoveTowards(inAct.volume, music, dt);
-            out_.volume = Mathf.MoveTowards(out_.volume, 0f, dt);
+            var incoming = musicOnA ? musicA : musicB;
+            var outgoing = musicOnA ? musicB : musicA;
+            incoming.volume = Mathf.MoveTowards(incoming.volume, music, dt);
+            outgoing.volume = Mathf.MoveTowards(outgoing.volume, 0f, dt);
             // Sources are stopped once fully faded, so they don't keep playing silently.
-            if (out_.volume <= 0f && out_.isPlaying) out_.Stop();
+            if (outgoing.volume <= 0f && outgoing.isPlaying) outgoing.Stop();
             amb1.volume = Mathf.MoveTowards(amb1.volume, 0.5f * sfx, dt);
             amb2.volume = Mathf.MoveTowards(amb2.volume, 0f, dt);
             if (amb2.volume <= 0f && amb2.isPlaying) amb2.Stop();

@@ -76,7 +76,7 @@ namespace RALMELIO
         private readonly int[] edgeN = new int[EdgeBuckets];
         private readonly Vector2[] edgeDir = new Vector2[EdgeBuckets];
         private readonly bool[] edgeAir = new bool[EdgeBuckets];
-        private readonly List<Bk> barks = new List<Bk>();
+        private readonly List<BarkSlot> barks = new List<BarkSlot>();
         private Button btnNight, btnSpeed, btnUpgrade, btnView, btnFire, btnSell;
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace RALMELIO
                 var bark = UIT.L(world, "", "bark");
                 bark.pickingMode = PickingMode.Ignore;
                 UIT.Show(bark, false);
-                barks.Add(new Bk { l = bark });
+                barks.Add(new BarkSlot { label = bark });
             }
             UIT.Show(drag, false);
             UIT.Show(crosshair, false);
@@ -261,7 +261,7 @@ namespace RALMELIO
             // Counts how many registered scientists report IsWorking; the work label stays empty
             // when none do.
             int sc = Registry.Scientists.Count, busy = 0;
-            foreach (var sci0 in Registry.Scientists) if (sci0.IsWorking) busy++;
+            foreach (var scientist in Registry.Scientists) if (scientist.IsWorking) busy++;
             sci.text = $"Cientistas {sc}/{s.ScientistsTotal}";
             work.text = busy > 0 ? $"{busy} trabalhando" : "";
             time.text = "Tempo na fase  " + Util.Time(s.Elapsed);
@@ -507,17 +507,17 @@ namespace RALMELIO
                 selPortrait.style.backgroundColor = new Color(0.9f, 0.9f, 0.88f);
                 if (pc.selected.Count == 1)
                 {
-                    var sci0 = pc.selected[0];
+                    var scientist = pc.selected[0];
                     // The honorific prefix is stripped before taking the first letter, so the
                     // portrait shows the name's initial.
-                    selLetter.text = sci0.displayName.Replace("Dr. ", "").Replace("Dra. ", "").Substring(0, 1);
-                    selTitle.text = sci0.displayName;
+                    selLetter.text = scientist.displayName.Replace("Dr. ", "").Replace("Dra. ", "").Substring(0, 1);
+                    selTitle.text = scientist.displayName;
                     selSub.text = "CIENTISTA";
                     // Moving with a job reads as heading to a site, moving without one as plain
                     // moving, building as working on the tower, and any other state as idle.
-                    selStatus.text = sci0.state == Scientist.State.Movendo ? (sci0.job != null ? "A caminho da obra" : "Movendo")
-                        : sci0.state == Scientist.State.Construindo ? "Trabalhando na torre" : "Ocioso";
-                    StatRow("Saúde", $"{Mathf.RoundToInt(sci0.hp)}%");
+                    selStatus.text = scientist.state == Scientist.State.Movendo ? (scientist.job != null ? "A caminho da obra" : "Movendo")
+                        : scientist.state == Scientist.State.Construindo ? "Trabalhando na torre" : "Ocioso";
+                    StatRow("Saúde", $"{Mathf.RoundToInt(scientist.hp)}%");
                 }
                 else
                 {
@@ -570,12 +570,12 @@ namespace RALMELIO
                     // Air enemies get a fixed 3.0 height and a wider bar. Ground enemies use 2.4
                     // times their def scale, or 1 without a def. A shield bar sits 0.30 above the
                     // health bar.
-                    float yy = e.IsAir ? 3.0f : 2.4f * (e.def != null ? e.def.scale : 1);
-                    float ww = e.IsAir ? 64 : 42;
+                    float barHeight = e.IsAir ? 3.0f : 2.4f * (e.def != null ? e.def.scale : 1);
+                    float barWidth = e.IsAir ? 64 : 42;
                     // Enemies are drawn first, so with crowded waves the pool may run out before
                     // generators, cages or towers get bars.
-                    if (e.Shield01 > 0) Bar(e.transform.position + Vector3.up * (yy + 0.30f), e.Shield01, new Color(0.37f, 0.83f, 1f), ww);
-                    Bar(e.transform.position + Vector3.up * yy, e.Health01, new Color(1f, 0.25f, 0.18f), ww);
+                    if (e.Shield01 > 0) Bar(e.transform.position + Vector3.up * (barHeight + 0.30f), e.Shield01, new Color(0.37f, 0.83f, 1f), barWidth);
+                    Bar(e.transform.position + Vector3.up * barHeight, e.Health01, new Color(1f, 0.25f, 0.18f), barWidth);
                 }
                 // Generators and cages show a bar only when damaged and alive.
                 foreach (var g in Registry.Generators)
@@ -629,9 +629,8 @@ namespace RALMELIO
                     edgeN[bucket]++; edgeDir[bucket] += d; edgeAir[bucket] |= e.IsAir;
                 }
 
-            // This local pulse shadows the field. Opacity swings between 0.4 and 1.0 at 6 radians
-            // per second.
-            float pulse = 0.7f + 0.3f * Mathf.Sin(Time.unscaledTime * 6);
+            // Opacity swings between 0.4 and 1.0 at 6 radians per second.
+            float edgeAlpha = 0.7f + 0.3f * Mathf.Sin(Time.unscaledTime * 6);
             for (int i = 0; i < edges.Count; i++)
             {
                 var ind = edges[i];
@@ -639,9 +638,7 @@ namespace RALMELIO
 
                 // The summed directions are normalised to give the average heading of the bucket.
                 Vector2 d = edgeDir[i].normalized;
-                float ExtentFor(float dx) => W * 0.5f - 56f;
-                float HExtentFor(float dy) => H * 0.5f - 64f;
-                float maxX = ExtentFor(d.x), maxY = HExtentFor(d.y);
+                float maxX = W * 0.5f - 56f, maxY = H * 0.5f - 64f;
                 // Scales the direction until it meets the nearer edge of the inset rectangle. With
                 // W=1000, H=600 and d=(0.8,0.6): maxX=444, maxY=236, t=min(555,393)=393, so x=814
                 // and y=64.
@@ -651,7 +648,7 @@ namespace RALMELIO
                 float y = H * 0.5f - d.y * t;
 
                 UIT.Show(ind, true);
-                ind.style.left = x - 22; ind.style.top = y - 22; ind.style.opacity = pulse;
+                ind.style.left = x - 22; ind.style.top = y - 22; ind.style.opacity = edgeAlpha;
                 // The y is negated for the downward panel axis. The extra 45° turns the corner
                 // made by the top and right borders, coloured below, toward the heading.
                 float a = Mathf.Atan2(-d.y, d.x) * Mathf.Rad2Deg + 45f;
@@ -660,7 +657,7 @@ namespace RALMELIO
                 Color tint = edgeAir[i] ? new Color(0.75f, 0.45f, 1f) : new Color(1f, .23f, .12f);
                 chevrons[i].style.borderTopColor = tint; chevrons[i].style.borderRightColor = tint;
                 edgeCounts[i].text = edgeN[i].ToString();
-                ((VisualElement)edgeCounts[i]).style.backgroundColor = tint * .8f;
+                edgeCounts[i].style.backgroundColor = tint * .8f;
             }
         }
 
@@ -668,7 +665,7 @@ namespace RALMELIO
         /// One speech bubble: its label, the transform it follows, and seconds left. A life of 0 or
         /// less marks the slot as free.
         /// </summary>
-        class Bk { public Label l; public Transform follow; public float life; }
+        class BarkSlot { public Label label; public Transform follow; public float life; }
 
         /// <summary>
         /// Each live bark counts down, tracks its target 2.6 units above it and 28 px higher, and
@@ -682,10 +679,10 @@ namespace RALMELIO
             {
                 if (b.life <= 0) continue;
                 b.life -= dt;
-                if (b.life <= 0 || b.follow == null || cam == null || world.panel == null) { UIT.Show(b.l, false); b.life = 0; continue; }
+                if (b.life <= 0 || b.follow == null || cam == null || world.panel == null) { UIT.Show(b.label, false); b.life = 0; continue; }
                 var p = RuntimePanelUtils.CameraTransformWorldToPanel(world.panel, b.follow.position + Vector3.up * 2.6f, cam);
-                b.l.style.left = p.x; b.l.style.top = p.y - 28;
-                b.l.style.opacity = Mathf.Clamp01(b.life);
+                b.label.style.left = p.x; b.label.style.top = p.y - 28;
+                b.label.style.opacity = Mathf.Clamp01(b.life);
             }
         }
 
@@ -719,7 +716,7 @@ namespace RALMELIO
             // Prefers a bubble whose life has run out; if all six are busy, the first one is taken
             // over.
             var b = barks.Find(x => x.life <= 0) ?? barks[0];
-            b.l.text = "“" + line + "”"; b.follow = who; b.life = 2.8f; UIT.Show(b.l, true);
+            b.label.text = "“" + line + "”"; b.follow = who; b.life = 2.8f; UIT.Show(b.label, true);
         }
 
         public void SetPlacementHint(string s, bool ok)
@@ -823,15 +820,15 @@ namespace RALMELIO
             if (a != null)
             {
                 UIT.L(m, "MÚSICA", "opt-label");
-                var slider = new Slider(0, 1) { value = a.music };
+                var musicSlider = new Slider(0, 1) { value = a.music };
                 // Each slider passes its new value with the other two current volumes, so moving
                 // one leaves the rest unchanged.
-                slider.RegisterValueChangedCallback(e => a.ApplyVolumes(a.master, e.newValue, a.sfx));
-                m.Add(slider);
+                musicSlider.RegisterValueChangedCallback(e => a.ApplyVolumes(a.master, e.newValue, a.sfx));
+                m.Add(musicSlider);
                 UIT.L(m, "EFEITOS", "opt-label");
-                var slider2 = new Slider(0, 1) { value = a.sfx };
-                slider2.RegisterValueChangedCallback(e => a.ApplyVolumes(a.master, a.music, e.newValue));
-                m.Add(slider2);
+                var sfxSlider = new Slider(0, 1) { value = a.sfx };
+                sfxSlider.RegisterValueChangedCallback(e => a.ApplyVolumes(a.master, a.music, e.newValue));
+                m.Add(sfxSlider);
             }
             var b = Buttons(m);
             UIT.B(b, "MENU", () => GameRoot.I.ShowMenu());

@@ -224,23 +224,23 @@ namespace RALMELIO
             {
                 float a = R(0, 360);
                 // Each route starts at radius 85, 18 up, outside the rubble ring.
-                var orbit = new List<Vector3>
+                var route = new List<Vector3>
                 {
                     Dir(a) * 85f + Vector3.up * 18f,
                 };
                 // The same generator can be picked by several routes.
                 var g1 = L.generators[RI(0, L.generators.Count)];
-                orbit.Add(g1 + Vector3.up * 15f);
+                route.Add(g1 + Vector3.up * 15f);
                 // With more than one generator, 60 percent of routes try a second one, skipped
                 // when it equals the first.
                 if (L.generators.Count > 1 && rng.NextDouble() < .6)
                 {
                     var g2 = L.generators[RI(0, L.generators.Count)];
-                    if (g2 != g1) orbit.Add(g2 + Vector3.up * 15f);
+                    if (g2 != g1) route.Add(g2 + Vector3.up * 15f);
                 }
                 // The exit is roughly opposite the entry, within 40 degrees of straight across.
-                orbit.Add(Dir(a + 180 + R(-40, 40)) * 85f + Vector3.up * 18f);
-                L.airRoutes.Add(orbit);
+                route.Add(Dir(a + 180 + R(-40, 40)) * 85f + Vector3.up * 18f);
+                L.airRoutes.Add(route);
             }
 
             // Baking is skipped outside play mode, so edit-time builds get no navigation mesh from

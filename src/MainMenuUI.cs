@@ -206,8 +206,8 @@ namespace RALMELIO
             var full = new Toggle("Tela cheia") { value = Screen.fullScreen };
             full.RegisterValueChangedCallback(e => Screen.fullScreen = e.newValue); page.Add(full);
             // interface
-            AddSlider(page, "TAMANHO DA INTERFACE", Mathf.InverseLerp(0.8f, 1.1f,
-                save.uiScale <= 0 ? 1 : save.uiScale), v => { save.uiScale = Mathf.Lerp(0.8f, 1.1f, v); UIT.ApplyUserScale(save.uiScale); SaveSystem.Save(); });
+            AddSlider(page, "TAMANHO DA INTERFACE", Mathf.InverseLerp(UIT.MinUserScale, UIT.MaxUserScale,
+                save.uiScale <= 0 ? 1 : save.uiScale), v => { save.uiScale = Mathf.Lerp(UIT.MinUserScale, UIT.MaxUserScale, v); UIT.ApplyUserScale(save.uiScale); SaveSystem.Save(); });
             // Scalable Buffer (render scale) — performance
             AddSlider(page, "ESCALA DE RENDERIZAÇÃO (DESEMPENHO)",
                 Mathf.InverseLerp(0.5f, 1.5f, save.renderScale), v => { save.renderScale = Mathf.Lerp(0.5f, 1.5f, v); ApplyRenderScale(save.renderScale); SaveSystem.Save(); });

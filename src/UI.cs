@@ -132,15 +132,15 @@ namespace RALMELIO
             var sa = Screen.safeArea; float f = w / Screen.width;
             // Screen Y runs upward, so the inset at the top is the height minus yMax and the one
             // at the bottom is yMin.
-            float l = sa.xMin * f, r = (Screen.width - sa.xMax) * f, b = (Screen.height - sa.yMax) * f, t = sa.yMin * f;
+            float left = sa.xMin * f, right = (Screen.width - sa.xMax) * f, top = (Screen.height - sa.yMax) * f, bottom = sa.yMin * f;
             // Returns when all four insets already match, so reapplying from a geometry callback
             // does not trigger further layout.
-            if (Mathf.Approximately(el.style.left.value.value, l) && Mathf.Approximately(el.style.right.value.value, r)
-                && Mathf.Approximately(el.style.top.value.value, b) && Mathf.Approximately(el.style.bottom.value.value, t)) return;
-            el.style.left = l; el.style.right = r; el.style.top = b; el.style.bottom = t;
+            if (Mathf.Approximately(el.style.left.value.value, left) && Mathf.Approximately(el.style.right.value.value, right)
+                && Mathf.Approximately(el.style.top.value.value, top) && Mathf.Approximately(el.style.bottom.value.value, bottom)) return;
+            el.style.left = left; el.style.right = right; el.style.top = top; el.style.bottom = bottom;
             // The optional second element gets the negated insets, so its content cancels the
             // shift and can still reach the screen edges.
-            if (undo != null) { undo.style.left = -l; undo.style.right = -r; undo.style.top = -b; undo.style.bottom = -t; }
+            if (undo != null) { undo.style.left = -left; undo.style.right = -right; undo.style.top = -top; undo.style.bottom = -bottom; }
         }
 
         /// <summary>
