@@ -51,7 +51,7 @@ namespace RALMELIO
         string currentMusic, currentAmb;
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() { I = null; }
+        static void ResetStatics() { I = null; }
 
         void Awake()
         {

@@ -28,7 +28,7 @@ namespace RALMELIO
         public static FXLibrary Lib; // prefabs do pipeline; null = usa fallback interno
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() { I = null; Shake = 0; }
+        static void ResetStatics() { I = null; Shake = 0; }
 
         // ---------- ciclo de vida: spawn seguro + limpeza + limite ----------
         class Pooled { public GameObject go; public float until; }

@@ -43,7 +43,7 @@ namespace RALMELIO
         Transform runtimeRoot;
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() { I = null; }
+        static void ResetStatics() { I = null; }
 
         /// <summary>
         /// Two-digit and zero-padded: level 3 gives "Fase_03", level 12 gives "Fase_12".

@@ -29,7 +29,7 @@ namespace RALMELIO
         /// static from a previous play session is cleared.
         /// </summary>
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() => I = null;
+        static void ResetStatics() => I = null;
 
         private UIDocument doc;
         private VisualElement root;

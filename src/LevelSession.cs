@@ -63,7 +63,7 @@ namespace RALMELIO
         public static readonly float[] Speeds = { 1f, 2f, 3f };
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() { I = null; }
+        static void ResetStatics() { I = null; }
 
         public int NightsTotal => def.nights.Count;
         public bool InPlay { get { return phase == Phase.Dia || phase == Phase.Noite; } }

@@ -31,7 +31,7 @@ namespace RALMELIO
         /// session does not linger when domain reload is skipped.
         /// </summary>
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() => I = null;
+        static void ResetStatics() => I = null;
 
         /// <summary>
         /// Sorting order 20 decides which panels this document draws above.

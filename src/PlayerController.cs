@@ -67,7 +67,7 @@ namespace RALMELIO
         string cheat = "";
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() { I = null; }
+        static void ResetStatics() { I = null; }
 
         /// <summary>
         /// Both are looked up on every access. S can be null, which Update and the touch entry

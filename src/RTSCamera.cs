@@ -52,7 +52,7 @@ namespace RALMELIO
         private float fpYaw, fpPitch;
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        private static void R() { I = null; }
+        private static void ResetStatics() { I = null; }
 
         private void Awake()
         {

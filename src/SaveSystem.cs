@@ -32,7 +32,7 @@ namespace RALMELIO
         static SaveData data;
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() { data = null; }
+        static void ResetStatics() { data = null; }
 
         public static SaveData Data
         {

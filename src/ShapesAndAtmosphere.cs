@@ -217,8 +217,8 @@ namespace RALMELIO
         /// Cleared at subsystem registration so no stale instance survives entering play mode when
         /// domain reload is off.
         /// </summary>
-        [UnityEngine.RuntimeInitializeOnLoadMethod(UnityEngine.RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void R() { I = null; }
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+        static void ResetStatics() { I = null; }
 
         /// <summary>
         /// In play, Awake creates sun and each volume left empty; in edit mode nothing is created

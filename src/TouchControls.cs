@@ -61,7 +61,7 @@ namespace RALMELIO
         private bool twoActive;
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        private static void R() { I = null; lastTouchTime = -10f; usedTouch = false; }
+        private static void ResetStatics() { I = null; lastTouchTime = -10f; usedTouch = false; }
 
         private void Awake()
         {
