@@ -69,8 +69,7 @@ namespace RALMELIO
                 for (int i = 0; i < 3; i++)
                     Shapes.Part(PrimitiveType.Cylinder, transform, new Vector3(1.35f, 0.9f + i * 0.45f, -0.6f + i * 0.6f), new Vector3(0.35f, 0.5f, 0.35f), coilMat);
 
-                var fanGo = Shapes.Empty("Ventoinha", transform, new Vector3(-0.5f, 1.3f, 1.12f));
-                fan = fanGo.transform;
+                fan = Shapes.Empty("Ventoinha", transform, new Vector3(-0.5f, 1.3f, 1.12f)).transform;
                 Shapes.Part(PrimitiveType.Cube, fan, Vector3.zero, new Vector3(1.5f, 0.18f, 0.05f), metal);
                 Shapes.Part(PrimitiveType.Cube, fan, Vector3.zero, new Vector3(0.18f, 1.5f, 0.05f), metal);
                 Shapes.Part(PrimitiveType.Cylinder, transform, new Vector3(-1.4f, 2.8f, -0.6f), new Vector3(0.3f, 0.9f, 0.3f), metal);
@@ -221,9 +220,9 @@ namespace RALMELIO
                 var p = prisoners[i];
                 // Alarmed prisoners turn up to ±70° at 2.7 rad/s, against ±25° at 0.45 rad/s when
                 // calm. Adding the index i offsets each prisoner's motion from the others.
-                float phase = enemyNear ? 9f : 1.5f;
-                p.localRotation = Quaternion.Euler(0f, Mathf.Sin(Time.time * phase * 0.3f + i) * (enemyNear ? 70f : 25f),
-                    Mathf.Sin(Time.time * phase + i) * 3f);
+                float speed = enemyNear ? 9f : 1.5f;
+                p.localRotation = Quaternion.Euler(0f, Mathf.Sin(Time.time * speed * 0.3f + i) * (enemyNear ? 70f : 25f),
+                    Mathf.Sin(Time.time * speed + i) * 3f);
             }
             hitCd -= Time.deltaTime;
         }

@@ -95,7 +95,7 @@ namespace RALMELIO
             // The first idle sound comes 1–6 s after spawn, staggering enemies spawned together.
             idleCd = Random.Range(1f, 6f);
             rig = EnemyVisuals.Build(d, transform);
-            Util.SetLayerRecursive(gameObject, "Inimigos");
+            Util.SetLayerRecursive(gameObject, Util.EnemyLayer);
             Registry.Enemies.Add(this);
         }
 
@@ -123,8 +123,7 @@ namespace RALMELIO
                 // 0 once broken. A hit sets it to 0.45, so it flares and settles in about 0.55 s,
                 // and the renderer is disabled below 0.01.
                 var c = rig.shieldBubble.material.GetColor("_BaseColor");
-                float a = Mathf.MoveTowards(c.a, shield > 0 ? 0.12f : 0, Time.deltaTime * 0.6f);
-                c.a = a;
+                c.a = Mathf.MoveTowards(c.a, shield > 0 ? 0.12f : 0, Time.deltaTime * 0.6f);
                 rig.shieldBubble.material.SetColor("_BaseColor", c);
                 rig.shieldBubble.enabled = c.a > 0.01f;
             }

@@ -166,8 +166,8 @@ namespace RALMELIO
             {
                 // A copy of the transparent material is made, so tinting this bubble leaves the
                 // shared material and other enemies unaffected.
-                var m = Shapes.Part(PrimitiveType.Sphere, body, new Vector3(0f, 1.2f, 0f), new Vector3(1.6f, 2.8f, 1.6f), new Material(MatLib.Transparent(new Color(0.35f, 0.75f, 1f, 0.12f))), false);
-                rig.shieldBubble = m.GetComponent<MeshRenderer>();
+                var bubble = Shapes.Part(PrimitiveType.Sphere, body, new Vector3(0f, 1.2f, 0f), new Vector3(1.6f, 2.8f, 1.6f), new Material(MatLib.Transparent(new Color(0.35f, 0.75f, 1f, 0.12f))), false);
+                rig.shieldBubble = bubble.GetComponent<MeshRenderer>();
                 rig.shieldBubble.shadowCastingMode = ShadowCastingMode.Off;
             }
             // This runs last, so for air enemies it reaches every mesh under root but the shield

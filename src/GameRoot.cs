@@ -22,7 +22,7 @@ namespace RALMELIO
     public class GameRoot : MonoBehaviour
     {
         /// <summary>
-        /// Set in Awake and cleared by R before scenes load.
+        /// Set in Awake and cleared by ResetStatics before scenes load.
         /// </summary>
         public static GameRoot I;
         public const string MenuScene = "RALMELIO_Menu";
@@ -168,7 +168,7 @@ namespace RALMELIO
         {
             // GameObject.Find matches only active objects, so an inactive "[Mapa]" counts as no
             // map.
-            var m = GameObject.Find("[Mapa]");
+            var m = GameObject.Find(SceneLayout.MapRootName);
             return m != null ? m.transform : null;
         }
 

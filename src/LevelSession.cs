@@ -119,8 +119,7 @@ namespace RALMELIO
                 // are 0, 90, 180 and 270 degrees. With zero scientists the loop doesn't run, so
                 // the division never happens.
                 sGo.transform.position = layout.scientistSpawn + LevelBuilder.Dir(i * 360f / d.scientists) * 3.0f;
-                var sci = sGo.AddComponent<Scientist>();
-                sci.Init(i, c.Scientist(i));
+                sGo.AddComponent<Scientist>().Init(i, c.Scientist(i));
             }
             ScientistsTotal = d.scientists;
 
@@ -379,8 +378,7 @@ namespace RALMELIO
             // Iterates a copy, then clears the registry outright because Object.Destroy takes
             // effect only at the end of the frame. The night-end check therefore sees no enemies
             // right away.
-            var list = Registry.Enemies.ToArray();
-            foreach (var e in list)
+            foreach (var e in Registry.Enemies.ToArray())
                 if (e != null) Object.Destroy(e.gameObject);
             Registry.Enemies.Clear();
             // Drops pending spawn events and stops the spawner.

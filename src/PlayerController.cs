@@ -557,8 +557,7 @@ namespace RALMELIO
             ghost.transform.position = p;
             ghostValid = ValidSpot(p, out ghostReason);
             var mat = ghostValid ? ghostMatOk : ghostMatBad;
-            var rs = ghost.GetComponentsInChildren<MeshRenderer>();
-            foreach (var r in rs) r.sharedMaterial = mat;
+            foreach (var r in ghost.GetComponentsInChildren<MeshRenderer>()) r.sharedMaterial = mat;
 
             HUD.I.SetPlacementHint(ghostValid
                 ? TouchControls.IsTouchUI
@@ -661,10 +660,10 @@ namespace RALMELIO
                 foreach (var s in selected) s.AssignJob(t);
                 return;
             }
-            var s2 = Registry.Nearest(Registry.Scientists, t.transform.position, 999f, s => s.IsIdle)
+            var builder = Registry.Nearest(Registry.Scientists, t.transform.position, 999f, s => s.IsIdle)
                      ?? Registry.Nearest(Registry.Scientists, t.transform.position, 999f, s => s.job == null)
                      ?? Registry.Nearest(Registry.Scientists, t.transform.position, 999f, null);
-            s2?.AssignJob(t);
+            builder?.AssignJob(t);
         }
 
         /// <summary>

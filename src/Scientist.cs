@@ -92,7 +92,7 @@ namespace RALMELIO
 
             // Only the body hierarchy is moved to the Aliados layer. The root object keeps its own
             // layer.
-            Util.SetLayerRecursive(body.gameObject, "Aliados");
+            Util.SetLayerRecursive(body.gameObject, Util.AllyLayer);
             Registry.Scientists.Add(this);
         }
 
@@ -131,11 +131,11 @@ namespace RALMELIO
             if (!IsAlive || t == null) return;
             ReleaseJob();
             job = t;
-            var fromMine = Util.Flat(transform.position - t.transform.position);
+            var fromTower = Util.Flat(transform.position - t.transform.position);
             // If the scientist stands almost on the tower's centre, there is no usable direction,
             // so a random horizontal one is used.
-            if (fromMine.sqrMagnitude < 0.01f) fromMine = Util.Flat(Random.insideUnitSphere);
-            var dest = t.transform.position + fromMine.normalized * 2.6f;
+            if (fromTower.sqrMagnitude < 0.01f) fromTower = Util.Flat(Random.insideUnitSphere);
+            var dest = t.transform.position + fromTower.normalized * 2.6f;
             if (agent.isOnNavMesh) agent.SetDestination(dest);
             state = State.Movendo;
         }

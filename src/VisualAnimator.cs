@@ -112,7 +112,7 @@ namespace RALMELIO
                 if (legacy[c] != null)
                 {
                     // aleatório só entre os que existem neste modelo
-                    var have = new System.Collections.Generic.List<string>();
+                    var have = new List<string>();
                     foreach (var p in preferred) if (legacy[p] != null) have.Add(p);
                     return have[Random.Range(0, have.Count)];
                 }
