@@ -8,10 +8,10 @@ namespace RALMELIO
     /// <summary>Multiplicadores dano × armadura. 10 = ignora armadura.</summary>
     public static class DamageTable
     {
-        // linhas: Perfurante, Explosivo, Elétrico, Incendiário, Verdadeiro, Veneno, Congelante
+        // linhas: Bala, Fogo, Eletrico, Explosivo, Vazio, Frio, Energia
         static readonly float[,] t =
         {
-            // sem     leve    pesada  sujeira
+            // Carne   Escudo  Blindado Aereo
             {1.0f,    0.6f,   0.2f,   0.4f},
             {1.6f,    0.25f,  0.6f,   0f},
             {1.2f,    1.3f,   1.8f,   0.8f},

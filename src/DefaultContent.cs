@@ -185,42 +185,42 @@ namespace RALMELIO
             // scientists and starting resources. Level 1 gets 2, 2, 3, 1, 4 and 120, and level 8
             // gets 4, 4, 5, 3, 6 and 480.
             int[] waveCounts = { 2, 2, 3, 3, 3, 4, 4, 4 };
-            int[] entrPicked = { 2, 2, 3, 3, 3, 4, 4, 4 };
-            int[] gensPicked = { 3, 3, 4, 4, 4, 5, 5, 5 };
-            int[] cagesPick = { 1, 1, 2, 2, 2, 2, 3, 3 };
+            int[] entrances = { 2, 2, 3, 3, 3, 4, 4, 4 };
+            int[] generators = { 3, 3, 4, 4, 4, 5, 5, 5 };
+            int[] cages = { 1, 1, 2, 2, 2, 2, 3, 3 };
             int[] scientists = { 4, 4, 5, 5, 6, 6, 6, 6 };
             int[] resources = { 120, 150, 260, 300, 340, 380, 420, 480 };
 
             var list = new List<LevelDefinition>();
-            // L runs from 0 to 7 and indexes the arrays, while lvl is the 1-based number used in
+            // i runs from 0 to 7 and indexes the arrays, while lvl is the 1-based number used in
             // names, seeds and formulas.
-            for (int L = 0; L < 8; L++)
+            for (int i = 0; i < 8; i++)
             {
-                int lvl = L + 1;
+                int lvl = i + 1;
                 var def = ScriptableObject.CreateInstance<LevelDefinition>();
                 def.name = $"Fase_{lvl:00}";
                 def.number = lvl;
-                def.title = Titles[L];
-                def.region = Regions[L];
-                def.story = Stories[L];
-                def.environment = Envs[L];
+                def.title = Titles[i];
+                def.region = Regions[i];
+                def.story = Stories[i];
+                def.environment = Envs[i];
                 // The seed grows by 31 per level: level 1 gets 676 and level 8 gets 893.
                 def.seed = 645 + lvl * 31;
-                def.initialResources = resources[L];
+                def.initialResources = resources[i];
                 // Level 1 gets a day duration of 0; every other level gets 75.
                 def.dayDuration = lvl == 1 ? 0f : 75f;
-                def.scientists = scientists[L];
-                def.generators = gensPicked[L];
-                def.cages = cagesPick[L];
-                def.entrances = entrPicked[L];
+                def.scientists = scientists[i];
+                def.generators = generators[i];
+                def.cages = cages[i];
+                def.entrances = entrances[i];
                 // Lamps rise by two per level, from 14 on level 1 to 28 on level 8.
                 def.lamps = 12 + lvl * 2;
                 // Levels 4, 6 and 8 have rain, and rain thickens the fog from 0.018 to 0.026.
                 def.rain = lvl == 4 || lvl == 6 || lvl == 8;
                 def.fogDensity = def.rain ? 0.026f : 0.018f;
                 // Night also receives the level's night total so it can recognise the last night.
-                for (int n = 0; n < waveCounts[L]; n++)
-                    def.nights.Add(Night(lvl, n, waveCounts[L]));
+                for (int n = 0; n < waveCounts[i]; n++)
+                    def.nights.Add(Night(lvl, n, waveCounts[i]));
                 list.Add(def);
             }
             return list;
@@ -230,7 +230,7 @@ namespace RALMELIO
         /// Groups are added in a fixed order, each starting after the previous one finishes
         /// spawning plus a gap. Later nights and later levels add more of each enemy.
         /// </summary>
-        static NightDefinition Night(int L, int n, int total)
+        static NightDefinition Night(int lvl, int n, int total)
         {
             var night = new NightDefinition();
             float t = 0f;
@@ -249,18 +249,18 @@ namespace RALMELIO
             }
             // The interval shrinks by 0.1 s per level from 1.6, giving 1.5 on level 1 and 0.8 on
             // level 8. The 0.5 floor is never reached within eight levels.
-            G("zumbi", 5 + L * 2 + n * 3, Mathf.Max(0.5f, 1.6f - L * 0.1f), 4f);
+            G("zumbi", 5 + lvl * 2 + n * 3, Mathf.Max(0.5f, 1.6f - lvl * 0.1f), 4f);
             // Mutants start on level 2 with one, plus one more per later night.
-            if (L >= 2) G("mutante", (L - 1) + n, 3.5f, 5f);
-            if (L >= 3) G("soldado", 1 + L + n, 2.2f, 4f);
+            if (lvl >= 2) G("mutante", (lvl - 1) + n, 3.5f, 5f);
+            if (lvl >= 3) G("soldado", 1 + lvl + n, 2.2f, 4f);
             // Integer division keeps airships few: 1 on level 3 night 0, and 4 on level 8 night 3.
-            if (L >= 3) G("nave", 1 + (L - 3) / 2 + n / 2, 6f, 3f);
-            G("zumbi", 3 + L * 2 + n * 2, 0.8f, 5f);
+            if (lvl >= 3) G("nave", 1 + (lvl - 3) / 2 + n / 2, 6f, 3f);
+            G("zumbi", 3 + lvl * 2 + n * 2, 0.8f, 5f);
             // Robots begin on level 4 with one, adding one per level and one per two nights.
-            if (L >= 4) G("robo", L - 3 + n / 2, 6f, 6f);
-            if (L >= 5) G("soldado", L + n, 1.6f, 3f);
+            if (lvl >= 4) G("robo", lvl - 3 + n / 2, 6f, 6f);
+            if (lvl >= 5) G("soldado", lvl + n, 1.6f, 3f);
             // Only the last night of level 8 adds the single commander, after every other group.
-            if (L == 8 && n == total - 1) G("comandante", 1, 1f, 0f);
+            if (lvl == 8 && n == total - 1) G("comandante", 1, 1f, 0f);
             return night;
         }
     }

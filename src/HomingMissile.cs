@@ -57,10 +57,10 @@ namespace RALMELIO
             }
             // Gains 40 units/s² from 8 until capped at 34, which takes about 0.65 s.
             speed = Mathf.Min(34f, speed + 40f * Time.deltaTime);
-            Vector3 wantDir = target != null ? (target.Position - transform.position).normalized * speed : vel.normalized * speed;
+            Vector3 wantVel = target != null ? (target.Position - transform.position).normalized * speed : vel.normalized * speed;
             // Each second, the velocity turns at most 4.5 radians and changes length by at most 60
             // units, so a sharp turn takes several frames.
-            vel = Vector3.RotateTowards(vel, wantDir, 4.5f * Time.deltaTime, 60f * Time.deltaTime);
+            vel = Vector3.RotateTowards(vel, wantVel, 4.5f * Time.deltaTime, 60f * Time.deltaTime);
             transform.position += vel * Time.deltaTime;
             if (vel.sqrMagnitude > 0.01f) transform.rotation = Quaternion.LookRotation(vel);
 

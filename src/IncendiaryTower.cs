@@ -55,8 +55,7 @@ namespace RALMELIO
                 FX.FlameCone(origin, dir + Vector3.down * 0.05f, Cur.range);
 
                 // Dano em cone ao longo do alcance total
-                var all = Registry.Enemies.ToArray();
-                foreach (var e in all)
+                foreach (var e in Registry.Enemies.ToArray())
                 {
                     if (!CanHit(e)) continue;
                     Vector3 to = Util.Flat(e.transform.position - origin);

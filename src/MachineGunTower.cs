@@ -68,8 +68,8 @@ namespace RALMELIO
         {
             base.Combat();
             // Spin rate in degrees per second: 1400 with a target, 60 when idle.
-            float target = this.target != null ? 1400f : 60f;
-            foreach (var s in spinners[level]) s.Rotate(0f, 0f, target * Time.deltaTime, Space.Self);
+            float spinRate = target != null ? 1400f : 60f;
+            foreach (var s in spinners[level]) s.Rotate(0f, 0f, spinRate * Time.deltaTime, Space.Self);
         }
 
         protected override void Fire()

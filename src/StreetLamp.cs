@@ -45,8 +45,8 @@ namespace RALMELIO
             float night = atm ? atm.Night : 1f;
             // Poste quebrado oscila entre apagado e intenso (curto-circuito).
             float br = broken ? (Mathf.PerlinNoise(Time.time * flickerRate, phase) < 0.42f ? 0.04f : 1f) : 1f;
-            float I = atm ? Mathf.Lerp(atm.lampIntensityDay, atm.lampIntensityNight, night) : 45f;
-            if (spot != null) spot.intensity = I * br;
+            float intensity = atm ? Mathf.Lerp(atm.lampIntensityDay, atm.lampIntensityNight, night) : 45f;
+            if (spot != null) spot.intensity = intensity * br;
             if (bulb != null)
             {
                 // A property block sets emission per renderer without changing the shared

@@ -396,9 +396,9 @@ namespace RALMELIO
             // heading and is skipped.
             var dir = Util.Flat(p - Head.position);
             if (dir.sqrMagnitude < 0.01f) return;
-            var target = Quaternion.LookRotation(dir);
+            var look = Quaternion.LookRotation(dir);
             // Turns at most 300 degrees per second.
-            Head.rotation = Quaternion.RotateTowards(Head.rotation, target, 300f * Time.deltaTime);
+            Head.rotation = Quaternion.RotateTowards(Head.rotation, look, 300f * Time.deltaTime);
         }
 
         protected bool Aimed(Vector3 p)

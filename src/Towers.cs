@@ -221,9 +221,9 @@ namespace RALMELIO
                     float ang = sweep * 22f + j * 120f + transform.position.x * 3f;
                     aim = transform.position + Quaternion.Euler(0f, ang, 0f) * Vector3.forward * Cur.range * 0.8f;
                 }
-                Vector3 local = aim - em.position;
-                if (local.sqrMagnitude > 0.01f)
-                    em.rotation = Quaternion.Slerp(em.rotation, Quaternion.LookRotation(local), Time.deltaTime * 6f);
+                Vector3 dir = aim - em.position;
+                if (dir.sqrMagnitude > 0.01f)
+                    em.rotation = Quaternion.Slerp(em.rotation, Quaternion.LookRotation(dir), Time.deltaTime * 6f);
             }
         }
 
@@ -269,7 +269,7 @@ namespace RALMELIO
             cooldown -= Time.deltaTime;
             // Drops the current target when it is lost, dead, out of range, or closer than 8 flat
             // units. The shells' high arc would land behind such a target.
-            if (target == null || !target.IsAlive || !InRange(target) || Util.FlatDistance(transform.position, target.transform.position) < 8f)
+            if (target == null || !target.IsAlive || !InRange(target) || Util.FlatDistance(transform.position, target.transform.position) < MinRange)
                 target = FarthestAlong();
             if (target == null) { IdleScan(); return; }
             Aim(target.Position);
@@ -294,7 +294,7 @@ namespace RALMELIO
             {
                 if (!CanHit(e)) continue;
                 float d = Util.FlatDistance(transform.position, e.transform.position);
-                if (d > Cur.range || d < 8f) continue;
+                if (d > Cur.range || d < MinRange) continue;
                 Generator g = Registry.Nearest(Registry.Generators, e.transform.position, 999f, null);
                 float tg = g != null ? Util.FlatDistance(g.transform.position, e.transform.position) : d;
                 if (tg < br) { br = tg; best = e; }
@@ -479,9 +479,9 @@ namespace RALMELIO
         protected override void Aim(Vector3 p)
         {
             // Flattened so the barrel only yaws, turning at 140°/s at most.
-            Vector3 local = Util.Flat(p - Head.position);
-            if (local.sqrMagnitude < 0.01f) return;
-            Head.rotation = Quaternion.RotateTowards(Head.rotation, Quaternion.LookRotation(local), 140f * Time.deltaTime);
+            Vector3 dir = Util.Flat(p - Head.position);
+            if (dir.sqrMagnitude < 0.01f) return;
+            Head.rotation = Quaternion.RotateTowards(Head.rotation, Quaternion.LookRotation(dir), 140f * Time.deltaTime);
         }
 
         protected override void Fire()
