@@ -16,8 +16,8 @@ namespace RALMELIO
     public class AudioManager : MonoBehaviour
     {
         /// <summary>
-        /// Set in Awake and cleared by ResetStatics before scenes load, so a stale instance from an earlier
-        /// play session is not kept.
+        /// Set in Awake and cleared by ResetStatics before scenes load, so a stale instance from an
+        /// earlier play session is not kept.
         /// </summary>
         public static AudioManager I;
         /// <summary>

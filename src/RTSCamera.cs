@@ -20,8 +20,8 @@ namespace RALMELIO
     public class RTSCamera : MonoBehaviour
     {
         /// <summary>
-        /// Holds the last instance whose Awake ran; ResetStatics clears it at subsystem registration so a
-        /// reference from an earlier play session is not kept.
+        /// Holds the last instance whose Awake ran; ResetStatics clears it at subsystem registration so
+        /// a reference from an earlier play session is not kept.
         /// </summary>
         public static RTSCamera I;
         public Camera cam;
